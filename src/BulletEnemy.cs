@@ -1,0 +1,150 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CYLATO
+{
+    public class BulletEnemy
+    {
+        const float trailParticlesPerSecond = 160;
+        const float projectileLifespan = 5f;
+
+        bool valid;
+        ParticleEmitter trailEmitters;
+        int playerindex;
+
+        Vector3 position;
+        Vector3 velocity;
+        float age;
+
+        public bool IsActive { get { return valid; } }
+
+        internal BulletEnemy() { }
+
+        public BulletEnemy(Vector3 pos, Vector3 vel, int pindex)
+        {
+            Reset(pos, vel, pindex);
+        }
+
+        internal void Reset(Vector3 pos, Vector3 vel, int pindex)
+        {
+            valid = true;
+            age = 0f;
+            playerindex = pindex;
+
+            position = pos;
+            velocity = vel;
+            trailEmitters = Global.particleEmitterCollection.Create(Global.projectileEnemyTrailParticles, trailParticlesPerSecond, position);
+        }
+
+        public bool Update(GameTime gameTime)
+        {
+            if (!valid)
+                return false;
+
+            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+            age += dt;
+
+            Vector3 oldpos = position;
+            position += velocity * dt;
+
+            int i = (int)((position.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
+            int j = (int)((position.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
+            int gridcell = i + j * Intersection.collisionMAP.sX;
+
+            Vector3 ii = Vector3.Zero;
+            if (Intersection.testCollisionPoint(gridcell, oldpos, position, ref ii))
+            {
+                valid = false;
+                trailEmitters.Stop();
+                return false;
+            }
+
+            if (playerindex != -1)
+            {
+                Vector3 pos = Global.enemies[playerindex].Position;
+                float dx = position.X - pos.X;
+                float dz = position.Z - pos.Z;
+                float dist = dx * dx + dz * dz;
+                if (dist > 64f) playerindex = -1;
+            }
+            else
+            {
+                if (Intersection.grid.listObjects[gridcell] != null)
+                {
+                    for (int ii2 = 0; ii2 < Intersection.grid.listObjects[gridcell].Count; ii2++)
+                    {
+                        int index = Intersection.grid.listObjects[gridcell][ii2];
+                        int ind = index & 0xFFFF;
+                        int typ = index >> 16;
+                        switch (typ)
+                        {
+                            case 2: break;
+                            case 3: break;
+                            case 4: break;
+                            case 1:
+                                if (Global.players[ind].status!=0)
+                                {
+                                    Vector3 pos = Global.players[ind].Position;
+                                    float dx = position.X - pos.X;
+                                    float dz = position.Z - pos.Z;
+                                    float dist = dx * dx + dz * dz;
+                                    if (dist < 64f)
+                                    {
+                                        valid = false;
+                                        trailEmitters.Stop();
+                                        Global.players[ind].Damages(100);
+                                        return false;
+                                    }
+                                }
+                                break;
+                        }
+                    }
+                }
+                if (Intersection.collisionMAP.adjacentCells[gridcell] != null)
+                {
+                    for (int ii2 = 0; ii2 < Intersection.collisionMAP.adjacentCells[gridcell].Length; ii2++)
+                    {
+                        int tempgridcell = Intersection.collisionMAP.adjacentCells[gridcell][ii2];
+                        for (int jj = 0; jj < Intersection.grid.listObjects[tempgridcell].Count; jj++)
+                        {
+                            int index = Intersection.grid.listObjects[tempgridcell][jj];
+                            int ind = index & 0xFFFF;
+                            int typ = index >> 16;
+                            switch (typ)
+                            {
+                                case 2: break;
+                                case 3: break;
+                                case 4: break;
+                                case 1:
+                                    if (Global.players[ind].status !=0)
+                                    {
+                                        Vector3 pos = Global.players[ind].Position;
+                                        float dx = position.X - pos.X;
+                                        float dz = position.Z - pos.Z;
+                                        float dist = dx * dx + dz * dz;
+                                        if (dist < 64f)
+                                        {
+                                            valid = false;
+                                            trailEmitters.Stop();
+                                            Global.players[ind].Damages(100);
+                                            return false;
+                                        }
+                                    }
+                                    break;
+                            }
+                        }
+                    }
+                }
+            }
+            trailEmitters.Update(gameTime, position);
+            if (age > projectileLifespan)
+            {
+                valid = false;
+                trailEmitters.Stop();
+                return false;
+            }
+            return true;
+        }
+    }
+}
