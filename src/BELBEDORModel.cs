@@ -79,7 +79,7 @@ namespace CYLATO
         private DynamicVertexBuffer instanceVertexBuffer;
 
 
-        public void Initialize(GraphicsDevice device, bool instanced)
+        public void Initialize(GraphicsDevice device, bool instanced = false)
         {
             int lightningvertexCount = listLightning.Count;
 

@@ -258,10 +258,10 @@ namespace CYLATO
 			{
 				
 				System.Threading.Thread.CurrentThread.SetProcessorAffinity(3);
-				while (true)
+				// Runs until UnloadContent hands the screen's worker slot on, then ends.
+				while (myThread1 == Thread.CurrentThread && eventThreadStart1.WaitOne() && myThread1 == Thread.CurrentThread)
 				{
 					
-					eventThreadStart1.WaitOne();
 
 					DebugSystem.Instance.TimeRuler.BeginMark(1, "thread1", Color.Blue);
 
@@ -394,7 +394,7 @@ namespace CYLATO
 
 
 
-			clearBufferEffect = content.Load<Effect>(@"Effects\ClearGBuffer");
+			clearBufferEffect = content.Load<Effect>(@"effects\ClearGBuffer");
 
 
 			PresentationParameters pp = device.PresentationParameters;
@@ -409,8 +409,8 @@ namespace CYLATO
 			distortRT = new RenderTarget2D(device, pp.BackBufferWidth, pp.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.None);
 			glowRT = new RenderTarget2D(device, pp.BackBufferWidth, pp.BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.None);
 
-			combineEffect = content.Load<Effect>(@"Effects\GlowCombine");
-			gaussianBlurEffect = content.Load<Effect>(@"Effects\GaussianBlur");
+			combineEffect = content.Load<Effect>(@"effects\GlowCombine");
+			gaussianBlurEffect = content.Load<Effect>(@"effects\GaussianBlur");
 
 			int width = pp.BackBufferWidth / 2;
 			int height = pp.BackBufferHeight / 2;
@@ -716,7 +716,7 @@ namespace CYLATO
 			}
 
 			InitializeBlurEffect();
-			myThread1 = new Thread(ThreadStarter1);
+			myThread1 = new Thread(ThreadStarter1) { IsBackground = true };
 			myThread1.Start();
 
 			Global.cam.target = Global.players[indexlocal].Position;
@@ -736,7 +736,10 @@ namespace CYLATO
 		/// </summary>
 		public override void UnloadContent()
 		{
-			myThread1.Abort();
+			Thread worker = myThread1;
+			myThread1 = null;
+			eventThreadStart1.Set();
+			worker.Join();
 			content.Unload();
 			DebugSystem.Instance.TimeRuler.ResetLog();
 		}

@@ -19,6 +19,7 @@ namespace CYLATO
         //the STATIC collision map 
         public static CollisionMap collisionMAP;
         public static Grid grid;
+        public static class objTYPE { public const int PLAYER = 1, ENEMY = 2, OBJECT = 3, BUILDING = 4; }
 
         // function to update collision matrix
         public static void UpdateCollisionMAP(GameTime gameTime)

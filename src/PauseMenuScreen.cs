@@ -74,7 +74,7 @@ namespace CYLATO
         {
             // Clears the gameplay state before loading, so the next game does not start from the
             // abandoned one.
-            GameplayScreen.gamestate = GamePlayState.clear;
+            GameplayScreen.gamestate = GameplayState.clear;
             Global.state = GameState.MENU;
             // LoadingScreen.Load exits every current screen, including gameplay and this menu,
             // before the background and main menu are loaded.

@@ -1181,7 +1181,7 @@ namespace CYLATO
             }
         }
 
-        public void UpdateLocal(Vector2 moveInput, Vector2 turretInput, int buttonsInput)
+        public void UpdateLocal(Vector2 moveInput, Vector2 turretInput, int buttonsInput = 0)
         {
                 this.moveInput = moveInput * currentspeed;
                 this.turretInput = turretInput;

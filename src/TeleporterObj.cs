@@ -170,7 +170,7 @@ namespace CYLATO
 
         private void LoadContent()
         {
-            particleEffect = content.Load<Effect>("Effects\\ParticleEffect2");
+            particleEffect = content.Load<Effect>("effects\\ParticleEffect2");
 
             EffectParameterCollection parameters = particleEffect.Parameters;
             effectWorldParameter = parameters["World"];
@@ -182,7 +182,7 @@ namespace CYLATO
             EffectParameter effectParameter = parameters["Size"];
             effectParameter.SetValue(10.0f);
 
-            Texture2D texture = content.Load<Texture2D>("Textures\\spark");
+            Texture2D texture = content.Load<Texture2D>("textures\\spark");
             effectParameter = parameters["Texture"];
             effectParameter.SetValue(texture);
         }
