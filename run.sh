@@ -11,7 +11,7 @@ if [ -z "$DISPLAY" ]; then
     export DISPLAY=:99
     sleep 1
 fi
-if ! ls /dev/snd/pcm* >/dev/null 2>&1 && [ -z "$PULSE_SERVER" ] && [ ! -S "${XDG_RUNTIME_DIR:-/nonexistent}/pulse/native" ]; then
+if [ -z "$ALSOFT_DRIVERS" ] && ! ls /dev/snd/pcm* >/dev/null 2>&1 && [ -z "$PULSE_SERVER" ] && [ ! -S "${XDG_RUNTIME_DIR:-/nonexistent}/pulse/native" ]; then
     export ALSOFT_DRIVERS=null
 fi
 cd src/bin/Release/net10.0

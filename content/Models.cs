@@ -73,10 +73,16 @@ namespace ContentBuilder
             Box(dir, "game/models/teleport01/TELE", new BoundingBox(new Vector3(-12f, 0f, -12f), new Vector3(12f, 2f, 12f)), new Vector4(0.10f, 0.85f, 0.95f, 1f));
 
             // Maps (GameplayScreen: "game\\" + mapstr + "\\map01"): a floor whose top is at Y 0 over
-            // the arena's extent.
+            // the arena's extent, and a second part holding a box on each wall cell of the layout.
             var floor = new BoundingBox(new Vector3(Arenas.MinX, -2f, Arenas.MinZ), new Vector3(Arenas.MaxX, 0f, Arenas.MaxZ));
+            var walls = Arenas.WallRects().ConvertAll(r => new BoundingBox(new Vector3(r.X, 0f, r.Y), new Vector3(r.Z, Arenas.WallTop, r.W)));
             for (int n = 1; n <= 6; n++)
-                Box(dir, "game/map0" + n + "/map01", floor, new Vector4(0.32f, 0.33f, 0.38f, 1f));
+            {
+                var map = new BelbedorModelMirror();
+                map.modelParts.Add(Part(new[] { floor }, false, Effects.ModelMgfx("opaque", new Vector4(0.32f, 0.33f, 0.38f, 1f))));
+                map.modelParts.Add(Part(walls, false, Effects.ModelMgfx("opaque", new Vector4(0.55f, 0.50f, 0.42f, 1f))));
+                Xnb.Write(dir, "game/map0" + n + "/map01", map);
+            }
 
             // Pods (Player.cs, "game\\models\\pod0" + (i+1) + "\\pod"): skinned boxes, one colour per player.
             Pod(dir, "game/models/pod01/pod", new Vector4(0.20f, 0.45f, 1.00f, 1f));
@@ -102,7 +108,7 @@ namespace ContentBuilder
         static void Box(string dir, string asset, BoundingBox box, Vector4 colour)
         {
             var model = new BelbedorModelMirror();
-            model.modelParts.Add(Part(box, false, Effects.ModelMgfx("opaque", colour)));
+            model.modelParts.Add(Part(new[] { box }, false, Effects.ModelMgfx("opaque", colour)));
             Xnb.Write(dir, asset, model);
         }
 
@@ -116,8 +122,8 @@ namespace ContentBuilder
         {
             var box = new BoundingBox(new Vector3(-7f, 0f, -7f), new Vector3(7f, PodHeight, 7f));
             var model = new BelbedorModelMirror();
-            model.modelPartsSkin.Add(Part(box, true, Effects.ModelMgfx("opaque", colour)));
-            model.modelPartsShadowSkin.Add(Part(box, true, Effects.ModelMgfx("shadow", colour)));
+            model.modelPartsSkin.Add(Part(new[] { box }, true, Effects.ModelMgfx("opaque", colour)));
+            model.modelPartsShadowSkin.Add(Part(new[] { box }, true, Effects.ModelMgfx("shadow", colour)));
             model.skinData = PodSkinning();
             model.skintexture = SkinTexture(model.skinData);
             Xnb.Write(dir, asset, model);
@@ -213,15 +219,13 @@ namespace ContentBuilder
         }
 
         /// <summary>
-        /// One part holding a box: 24 vertices (4 per face, so each face has its own normal) and 12
+        /// One part holding boxes: per box 24 vertices (4 per face, so each face has its own normal) and 12
         /// triangles, clockwise seen from outside (XNA's front faces). A vertex is a Vector4
         /// POSITION0 (w = 1; ModelPart.Initialize repacks it as HalfVector4) and a Vector3 NORMAL0;
         /// skinned vertices add BLENDINDICES0 (Byte4), all bound to bone 0.
         /// </summary>
-        static ModelPartMirror Part(BoundingBox box, bool skinned, byte[] effect)
+        static ModelPartMirror Part(IList<BoundingBox> boxes, bool skinned, byte[] effect)
         {
-            Vector3 c = (box.Min + box.Max) / 2f;
-            Vector3 h = (box.Max - box.Min) / 2f;
             // Each face: outward normal n and two in-face axes u, v with u x v = n.
             Vector3[] faces =
             {
@@ -235,21 +239,28 @@ namespace ContentBuilder
             var positions = new List<Vector4>();
             var normals = new List<Vector3>();
             var indices = new IndexCollection();
-            for (int f = 0; f < 6; f++)
+            BoundingBox box = boxes[0];
+            foreach (BoundingBox part in boxes)
             {
-                Vector3 n = faces[f * 3], u = faces[f * 3 + 1], v = faces[f * 3 + 2];
-                int first = positions.Count;
-                float[,] corners = { { -1, -1 }, { 1, -1 }, { 1, 1 }, { -1, 1 } };
-                for (int i = 0; i < 4; i++)
+                box = BoundingBox.CreateMerged(box, part);
+                Vector3 c = (part.Min + part.Max) / 2f;
+                Vector3 h = (part.Max - part.Min) / 2f;
+                for (int f = 0; f < 6; f++)
                 {
-                    Vector3 p = c + (n + corners[i, 0] * u + corners[i, 1] * v) * h;
-                    positions.Add(new Vector4(p, 1f));
-                    normals.Add(n);
+                    Vector3 n = faces[f * 3], u = faces[f * 3 + 1], v = faces[f * 3 + 2];
+                    int first = positions.Count;
+                    float[,] corners = { { -1, -1 }, { 1, -1 }, { 1, 1 }, { -1, 1 } };
+                    for (int i = 0; i < 4; i++)
+                    {
+                        Vector3 p = c + (n + corners[i, 0] * u + corners[i, 1] * v) * h;
+                        positions.Add(new Vector4(p, 1f));
+                        normals.Add(n);
+                    }
+                    // The corners run counter-clockwise seen from outside; XNA culls those, so the
+                    // triangles take them the other way round.
+                    indices.Add(first); indices.Add(first + 3); indices.Add(first + 2);
+                    indices.Add(first); indices.Add(first + 2); indices.Add(first + 1);
                 }
-                // The corners run counter-clockwise seen from outside; XNA culls those, so the
-                // triangles take them the other way round.
-                indices.Add(first); indices.Add(first + 3); indices.Add(first + 2);
-                indices.Add(first); indices.Add(first + 2); indices.Add(first + 1);
             }
 
             var vertices = new VertexBufferContent();

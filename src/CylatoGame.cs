@@ -70,6 +70,9 @@ namespace CYLATO
             Global.spriteBatch = new SpriteBatch(GraphicsDevice);
             Global.spriteFont = Content.Load<SpriteFont>("menufont");
             Global.quadRenderer = new QuadRenderer(GraphicsDevice);
+            // Nothing else gives the camera its projection (GameplayScreen only moves it): 45 degrees,
+            // the window's aspect, and depth from 10 to 1000 (the camera hangs 290 above the floor).
+            Global.cam.Initialize(viewport.AspectRatio, 10f, 1000f);
             ParticlePresets.CreateAll(Content);
 
             Global.screenManager.AddScreen(new LogoBackground());
