@@ -460,7 +460,7 @@ namespace CYLATO
                 {
                     if (listLightning[i].active == true)
                     {
-                        Intersection.ClosestPointOnSegment(listLightning[i].animPlayer.GetP1(), listLightning[i].animPlayer.GetP2(), Global.players[index].Position, out t, out d);
+                        Intersection.ClosestPointOnSegment(Global.players[index].Position, listLightning[i].animPlayer.GetP1(), listLightning[i].animPlayer.GetP2(), out t, out d);
                         Vector3 temp = d - Global.players[index].Position;
 
                         float length = temp.LengthSquared();
@@ -473,7 +473,7 @@ namespace CYLATO
                 {
                     if (listLightning[i].active == true)
                     {
-                        Intersection.ClosestPointOnSegment(listLightning[i].pstart, listLightning[i].pend, Global.players[index].Position, out t, out d);
+                        Intersection.ClosestPointOnSegment(Global.players[index].Position, listLightning[i].pstart, listLightning[i].pend, out t, out d);
                         Vector3 temp = d - Global.players[index].Position;
 
                         float length = temp.LengthSquared();
