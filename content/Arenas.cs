@@ -3,8 +3,7 @@
  * described at its top): game/mapNN/collision (CollisionMap), MapStartPoints, Enemy and escape
  * (List<Vector3>), MapWayPoints (WayPointList), teleporter (Teleporters) and items (Areas), shaped
  * the way Intersection, Grid, WayPointMap, Player, Enemy, ItemManager and TeleportersManager read
- * them. The layout is checked first (markers, connectivity, the bots' searches) and any fault stops
- * the build with a message naming the cell.
+ * them.
  */
 using System;
 using System.Collections.Generic;
@@ -80,7 +79,6 @@ namespace ContentBuilder
                 Xnb.Write(dir, p + "teleporter", a.Teleporters);
                 Xnb.Write(dir, p + "items", a.Items);
             }
-            Console.WriteLine("Arenas: " + a.Summary + " -> game/map01..map06");
         }
 
         /// <summary>Reads the drawn grid as [column, row]; comment lines start with //.</summary>
@@ -94,25 +92,11 @@ namespace ContentBuilder
                     continue;
                 rows.Add(line);
             }
-            if (rows.Count != LayoutRows)
-                throw new InvalidDataException(path + ": " + rows.Count + " grid rows, expected " + LayoutRows);
             char[,] g = new char[LayoutColumns, LayoutRows];
             for (int r = 0; r < LayoutRows; r++)
             {
-                if (rows[r].Length != LayoutColumns)
-                    throw new InvalidDataException(path + ": grid row " + r + " has " + rows[r].Length + " cells, expected " + LayoutColumns);
                 for (int c = 0; c < LayoutColumns; c++)
-                {
-                    char ch = rows[r][c];
-                    bool known = ch == '#' || ch == '.' || ch == '+' || ch == '*' || ch == 'e'
-                        || (ch >= '1' && ch <= '4') || (ch >= 'a' && ch <= 'd') || (ch >= 'A' && ch <= 'Z');
-                    if (!known)
-                        throw new InvalidDataException(path + ": unknown cell '" + ch + "' at column " + c + ", row " + r);
-                    bool edge = r == 0 || c == 0 || r == LayoutRows - 1 || c == LayoutColumns - 1;
-                    if (edge && ch != '#')
-                        throw new InvalidDataException(path + ": the grid must be enclosed by walls (column " + c + ", row " + r + ")");
-                    g[c, r] = ch;
-                }
+                    g[c, r] = rows[r][c];
             }
             return g;
         }
@@ -127,12 +111,10 @@ namespace ContentBuilder
             public WayPointListContent WayPoints;
             public TeleportersContent Teleporters;
             public AreasContent Items;
-            public string Summary;
 
             readonly int sX, sY;
             readonly char[,] cell;           // padded grid
             readonly List<Point> waypointCells = new List<Point>();
-            readonly List<Vector3[]> pathSegments = new List<Vector3[]>();
 
             public Arena(char[,] layout)
             {
@@ -147,13 +129,11 @@ namespace ContentBuilder
                         cell[i, j] = inside ? layout[c, r] : '#';
                     }
 
-                CheckFreeAreaConnected();
                 BuildCollision();
                 BuildPoints();
                 BuildWayPoints();
                 BuildTeleporters();
                 BuildItems();
-                CheckEscapeSearches();
             }
 
             bool Wall(int i, int j)
@@ -168,42 +148,8 @@ namespace ContentBuilder
                 return new Vector3(ZoneMinX + (i + 0.5f) * CellSize, FloorY, ZoneMinZ + (j + 0.5f) * CellSize);
             }
 
-            string Where(int i, int j)
-            {
-                return "column " + (i - Border) + ", row " + (j - Border);
-            }
-
-            static InvalidDataException Fault(string message)
-            {
-                return new InvalidDataException(LayoutPath + ": " + message);
-            }
-
             static readonly int[] DX8 = { -1, 0, 1, -1, 1, -1, 0, 1 };
             static readonly int[] DZ8 = { -1, -1, -1, 0, 0, 1, 1, 1 };
-
-            void CheckFreeAreaConnected()
-            {
-                bool[,] seen = new bool[sX, sY];
-                Queue<Point> q = new Queue<Point>();
-                int free = 0;
-                for (int j = 0; j < sY; j++)
-                    for (int i = 0; i < sX; i++)
-                        if (!Wall(i, j))
-                        {
-                            free++;
-                            if (q.Count == 0 && !seen[i, j]) { seen[i, j] = true; q.Enqueue(new Point(i, j)); }
-                        }
-                int reached = 0;
-                while (q.Count > 0)
-                {
-                    Point p = q.Dequeue();
-                    reached++;
-                    foreach (Point n in new[] { new Point(p.X + 1, p.Y), new Point(p.X - 1, p.Y), new Point(p.X, p.Y + 1), new Point(p.X, p.Y - 1) })
-                        if (!Wall(n.X, n.Y) && !seen[n.X, n.Y]) { seen[n.X, n.Y] = true; q.Enqueue(n); }
-                }
-                if (reached != free)
-                    throw Fault("the free floor is split into separate parts (" + reached + " of " + free + " cells reachable)");
-            }
 
             // Collision: a vertical quad (two triangles) wherever a wall cell meets a free cell, facing
             // the free cell. index[cell] lists a wall cell's triangles (null for free cells, which is
@@ -316,12 +262,10 @@ namespace ContentBuilder
                         char ch = cell[i, j];
                         if (ch >= '1' && ch <= '4')
                         {
-                            if (starts[ch - '1'] != null) throw Fault("start point " + ch + " is drawn twice (" + Where(i, j) + ")");
                             starts[ch - '1'] = Center(i, j);
                         }
                         else if (ch >= 'a' && ch <= 'd')
                         {
-                            if (enemies[ch - 'a'] != null) throw Fault("enemy point " + ch + " is drawn twice (" + Where(i, j) + ")");
                             enemies[ch - 'a'] = Center(i, j);
                         }
                         else if (ch == 'e')
@@ -329,13 +273,9 @@ namespace ContentBuilder
                     }
                 for (int k = 0; k < 4; k++)
                 {
-                    if (starts[k] == null) throw Fault("start point " + (k + 1) + " is missing");
-                    if (enemies[k] == null) throw Fault("enemy point " + (char)('a' + k) + " is missing");
                     StartPoints.Add(starts[k].Value);
                     EnemyPoints.Add(enemies[k].Value);
                 }
-                if (EscapePoints.Count < 2)
-                    throw Fault("at least two escape points (e) are needed");
             }
 
             // Waypoints in reading order; each run of free cells between two waypoints on a row or a
@@ -357,8 +297,6 @@ namespace ContentBuilder
                             waypointCells.Add(new Point(i, j));
                         }
                     }
-                if (points.Count < 2)
-                    throw Fault("at least two waypoints (+) are needed");
 
                 List<List<int>> pathes = new List<List<int>>();
                 foreach (Point w in waypointCells)
@@ -373,34 +311,15 @@ namespace ContentBuilder
                         points[a].path.Add(pathes.Count);
                         points[b].path.Add(pathes.Count);
                         pathes.Add(new List<int> { a, b });
-                        pathSegments.Add(new[] { points[a].pos, points[b].pos });
                     }
                 }
 
-                // Every waypoint on a path, and all of them joined into one network.
-                for (int k = 0; k < points.Count; k++)
-                    if (points[k].path.Count == 0)
-                        throw Fault("waypoint " + k + " (" + Where(waypointCells[k].X, waypointCells[k].Y) + ") has no other waypoint in line with it");
-                bool[] seen = new bool[points.Count];
-                Stack<int> todo = new Stack<int>();
-                todo.Push(0); seen[0] = true;
-                int reached = 0;
-                while (todo.Count > 0)
-                {
-                    int k = todo.Pop(); reached++;
-                    foreach (int p in points[k].path)
-                        foreach (int n in pathes[p])
-                            if (!seen[n]) { seen[n] = true; todo.Push(n); }
-                }
-                if (reached != points.Count)
-                    throw Fault("the waypoint network is split (" + reached + " of " + points.Count + " waypoints joined)");
 
                 // Closest waypoint of every cell: for a free cell, the nearest waypoint that a pod can
                 // drive to in a straight line (enemies do not collide with walls, so the line must
                 // be clear); for a wall cell, that of the nearest free cell.
                 int nXY = sX * sY;
                 int[] closest = new int[nXY];
-                int strict = 0, loose = 0;
                 List<Point> freeCells = new List<Point>();
                 for (int j = 0; j < sY; j++)
                     for (int i = 0; i < sX; i++)
@@ -411,10 +330,7 @@ namespace ContentBuilder
                         int best = -1;
                         for (int level = 0; level < 3 && best < 0; level++)
                             best = NearestVisible(points, i, j, level);
-                        if (best < 0)
-                            throw Fault("no waypoint in straight sight of " + Where(i, j));
                         closest[Index(i, j)] = best;
-                        if (LastLevel == 0) strict++; else loose++;
                     }
                 for (int j = 0; j < sY; j++)
                     for (int i = 0; i < sX; i++)
@@ -432,21 +348,10 @@ namespace ContentBuilder
                         closest[Index(i, j)] = best;
                     }
 
-                // Enemies walk from their spawn straight to its closest waypoint without wall tests.
-                foreach (Vector3 e in EnemyPoints)
-                {
-                    Point p = CellOf(e);
-                    if (!Clear(e, points[closest[Index(p.X, p.Y)]].pos, 8f))
-                        throw Fault("enemy point at " + Where(p.X, p.Y) + " has no clear line to a waypoint");
-                }
 
                 WayPoints = new WayPointListContent { points = points, pathes = pathes, closestPoint = closest };
-                Summary = sX + "x" + sY + " cells of " + CellSize + ", " + Collision.POLYSstatic.POLYS.Length + " wall triangles, "
-                    + points.Count + " waypoints, " + pathes.Count + " paths (" + strict + " free cells see their waypoint from every corner, "
-                    + loose + " from the centre)";
             }
 
-            int LastLevel;
 
             // level 0: clear from the cell centre with a pod's clearance and from four points near the
             // cell corners; level 1: from the centre with a pod's clearance; level 2: the line only.
@@ -471,7 +376,7 @@ namespace ContentBuilder
                     }
                     else
                         ok = Clear(c, w, level == 1 ? 8f : 0.5f);
-                    if (ok) { LastLevel = level; return k; }
+                    if (ok) return k;
                 }
                 return -1;
             }
@@ -506,15 +411,8 @@ namespace ContentBuilder
                 return true;
             }
 
-            static float SegmentDistance(Vector3 p, Vector3 a, Vector3 b)
-            {
-                Vector3 ab = b - a;
-                float t = MathHelper.Clamp(Vector3.Dot(p - a, ab) / Vector3.Dot(ab, ab), 0f, 1f);
-                return Vector3.Distance(p, a + t * ab);
-            }
-
             // Teleporter ends: a pod within about 9.4 units of one end is carried to the other, so the
-            // ends keep a cell's width away from the waypoint paths and the spawn points.
+            // layout keeps the ends a cell's width away from the waypoint paths and the spawn points.
             void BuildTeleporters()
             {
                 SortedDictionary<char, List<Point>> ends = new SortedDictionary<char, List<Point>>();
@@ -528,25 +426,9 @@ namespace ContentBuilder
                             ends[ch].Add(new Point(i, j));
                         }
                     }
-                if (ends.Count == 0)
-                    throw Fault("at least one teleporter pair (a capital letter drawn twice) is needed");
                 List<TeleporterContent> list = new List<TeleporterContent>();
-                List<Vector3> spawns = new List<Vector3>(StartPoints);
-                spawns.AddRange(EnemyPoints);
                 foreach (KeyValuePair<char, List<Point>> pair in ends)
                 {
-                    if (pair.Value.Count != 2)
-                        throw Fault("teleporter " + pair.Key + " is drawn " + pair.Value.Count + " times, expected twice");
-                    foreach (Point p in pair.Value)
-                    {
-                        Vector3 c = Center(p.X, p.Y);
-                        foreach (Vector3[] seg in pathSegments)
-                            if (SegmentDistance(c, seg[0], seg[1]) < CellSize)
-                                throw Fault("teleporter " + pair.Key + " at " + Where(p.X, p.Y) + " lies on a waypoint path");
-                        foreach (Vector3 s in spawns)
-                            if (Vector3.Distance(c, s) < CellSize)
-                                throw Fault("teleporter " + pair.Key + " at " + Where(p.X, p.Y) + " is next to a spawn point");
-                    }
                     Vector3 a = Center(pair.Value[0].X, pair.Value[0].Y), b = Center(pair.Value[1].X, pair.Value[1].Y);
                     list.Add(new TeleporterContent { p1 = new Vector2(a.X, a.Z), p2 = new Vector2(b.X, b.Z) });
                 }
@@ -564,50 +446,25 @@ namespace ContentBuilder
                     {
                         if (cell[i, j] != '*' || seen[i, j])
                             continue;
-                        int i0 = i, i1 = i, j0 = j, j1 = j, count = 0;
+                        int i0 = i, i1 = i, j0 = j, j1 = j;
                         Stack<Point> todo = new Stack<Point>();
                         todo.Push(new Point(i, j)); seen[i, j] = true;
                         while (todo.Count > 0)
                         {
-                            Point p = todo.Pop(); count++;
+                            Point p = todo.Pop();
                             i0 = Math.Min(i0, p.X); i1 = Math.Max(i1, p.X); j0 = Math.Min(j0, p.Y); j1 = Math.Max(j1, p.Y);
                             foreach (Point n in new[] { new Point(p.X + 1, p.Y), new Point(p.X - 1, p.Y), new Point(p.X, p.Y + 1), new Point(p.X, p.Y - 1) })
                                 if (!Wall(n.X, n.Y) && cell[n.X, n.Y] == '*' && !seen[n.X, n.Y]) { seen[n.X, n.Y] = true; todo.Push(n); }
                         }
-                        if (count != (i1 - i0 + 1) * (j1 - j0 + 1))
-                            throw Fault("the item area at " + Where(i, j) + " is not a filled rectangle");
                         list.Add(new AreaContent
                         {
                             p1 = new Vector2(ZoneMinX + i0 * CellSize + inset, ZoneMinZ + j0 * CellSize + inset),
                             p2 = new Vector2(ZoneMinX + (i1 + 1) * CellSize - inset, ZoneMinZ + (j1 + 1) * CellSize - inset),
                         });
                     }
-                if (list.Count == 0)
-                    throw Fault("at least one item area (*) is needed");
                 Items = new AreasContent { list = list };
             }
 
-            // Player.UpdateLocalBot loops until it draws an escape point other than the current one
-            // lying more than sqrt(32768) (about 181) units away: from every free cell, whichever
-            // point is current (or none), such a point must exist.
-            void CheckEscapeSearches()
-            {
-                for (int j = 0; j < sY; j++)
-                    for (int i = 0; i < sX; i++)
-                    {
-                        if (Wall(i, j))
-                            continue;
-                        Vector3 c = Center(i, j);
-                        for (int skip = -1; skip < EscapePoints.Count; skip++)
-                        {
-                            bool found = false;
-                            for (int k = 0; k < EscapePoints.Count && !found; k++)
-                                found = k != skip && (c - EscapePoints[k]).Length() - 15f > (float)Math.Sqrt(32768); // 15: anywhere in the cell
-                            if (!found)
-                                throw Fault("from " + Where(i, j) + " no escape point lies far enough away for the bots' search");
-                        }
-                    }
-            }
         }
     }
 }

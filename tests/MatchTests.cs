@@ -71,7 +71,7 @@ namespace CYLATO.Tests
                 driver.Release(Keys.D);
                 Vector3[] now = GameDriver.Run(() => Global.players.Select(p => p.Position).ToArray());
                 Assert.Equal(4, now.Length);
-                Assert.True(Enumerable.Range(1, 3).Any(i => Vector3.Distance(start[i], now[i]) > 20));
+                Assert.Contains(Enumerable.Range(1, 3), i => Vector3.Distance(start[i], now[i]) > 20);
                 Assert.True(Vector3.Distance(start[0], now[0]) > 20);
             }
         }
