@@ -66,8 +66,6 @@ namespace CYLATO
         #region Function
         public ParticleSystem(ParticleSettings settings)
         {
-            if (settings == null)
-                throw new ArgumentNullException("settings");
             this.settings = settings;
             duration = (float)settings.Duration.TotalSeconds;
             retireAge = duration * (1f + Math.Max(settings.DurationRandomness, 0f));

@@ -49,8 +49,6 @@ namespace CYLATO
         #region Function
         public PathFinder(byte[,] grid)
         {
-            if (grid == null)
-                throw new ArgumentNullException("grid");
             this.grid = grid;
             sizeX = grid.GetLength(0);
             sizeY = grid.GetLength(1);

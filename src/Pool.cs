@@ -33,8 +33,6 @@ namespace CYLATO
         {
             get
             {
-                if (index < 0 || index >= validCount)
-                    throw new ArgumentOutOfRangeException("index");
                 return items[index];
             }
         }
@@ -43,11 +41,6 @@ namespace CYLATO
         #region Function
         public Pool(int initialCount, Predicate<T> isValid)
         {
-            if (initialCount < 0)
-                throw new ArgumentOutOfRangeException("initialCount");
-            if (isValid == null)
-                throw new ArgumentNullException("isValid");
-
             this.isValid = isValid;
             items = new T[Math.Max(initialCount, 1)];
             for (int i = 0; i < items.Length; i++)

@@ -13,8 +13,6 @@ namespace EasyStorage
 
         public SaveDevice(string rootFolder)
         {
-            if (string.IsNullOrEmpty(rootFolder))
-                throw new ArgumentException("The root folder must be named.", "rootFolder");
             this.rootFolder = Path.GetFullPath(rootFolder);
         }
 
@@ -48,8 +46,6 @@ namespace EasyStorage
         // when there is no such file.
         public bool Load(string containerName, string fileName, FileAction action)
         {
-            if (action == null)
-                throw new ArgumentNullException("action");
             string path = FilePath(containerName, fileName);
             if (!File.Exists(path))
                 return false;
@@ -66,8 +62,6 @@ namespace EasyStorage
         // leaves the previous file whole.
         public void SaveAsync(string containerName, string fileName, FileAction action)
         {
-            if (action == null)
-                throw new ArgumentNullException("action");
             string path = FilePath(containerName, fileName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
 
@@ -87,21 +81,10 @@ namespace EasyStorage
             }
         }
 
-        // rootFolder/containerName/fileName; both names must be plain names, not paths.
+        // rootFolder/containerName/fileName.
         private string FilePath(string containerName, string fileName)
         {
-            CheckName(containerName, "containerName");
-            CheckName(fileName, "fileName");
             return Path.Combine(rootFolder, containerName, fileName);
-        }
-
-        private static void CheckName(string name, string parameter)
-        {
-            if (string.IsNullOrEmpty(name))
-                throw new ArgumentException("The name must not be empty.", parameter);
-            if (name == "." || name == ".." || name.IndexOfAny(new[] { '/', '\\' }) >= 0
-                || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-                throw new ArgumentException("'" + name + "' is not a plain file or folder name.", parameter);
         }
     }
 }

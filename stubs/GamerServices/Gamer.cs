@@ -14,8 +14,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         internal Gamer(string gamertag)
         {
-            if (gamertag == null)
-                throw new ArgumentNullException("gamertag");
             this.gamertag = gamertag;
         }
 
@@ -43,8 +41,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public GamerProfile EndGetProfile(IAsyncResult result)
         {
             ProfileRequest request = result as ProfileRequest;
-            if (request == null || request.Gamer != this)
-                throw new ArgumentException("The result does not come from this gamer's BeginGetProfile.", "result");
             return request.Profile;
         }
 

@@ -31,8 +31,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
-            if (paneCount != 1 && paneCount != 2 && paneCount != 4)
-                throw new ArgumentOutOfRangeException("paneCount", "paneCount must be 1, 2 or 4.");
             Console.WriteLine("Guide: asked to show the sign-in with " + paneCount + (paneCount == 1 ? " pane" : " panes")
                 + (onlineOnly ? " (LIVE profiles only)" : "") + "; there is no LIVE sign-in here.");
         }

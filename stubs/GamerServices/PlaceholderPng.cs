@@ -15,11 +15,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         internal static byte[] Encode(int width, int height, byte r, byte g, byte b)
         {
-            if (width <= 0)
-                throw new ArgumentOutOfRangeException("width");
-            if (height <= 0)
-                throw new ArgumentOutOfRangeException("height");
-
             MemoryStream file = new MemoryStream();
             file.Write(Signature, 0, Signature.Length);
 

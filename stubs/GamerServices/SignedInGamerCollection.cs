@@ -19,8 +19,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             get
             {
-                if (index < PlayerIndex.One || index > PlayerIndex.Four)
-                    throw new ArgumentOutOfRangeException("index");
                 return gamers[(int)index];
             }
         }

@@ -47,8 +47,6 @@ namespace Microsoft.Xna.Framework.Net
         // bytes.
         public int ReceiveData(PacketReader data, out NetworkGamer sender)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
 
             KeyValuePair<NetworkGamer, byte[]> packet;
             lock (inbox)
@@ -65,8 +63,6 @@ namespace Microsoft.Xna.Framework.Net
         // Sends the packet to every gamer of the session, this one included.
         public void SendData(PacketWriter data, SendDataOptions options)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
             Session.ThrowIfDisposed();
 
             byte[] packet = data.ToArray();
@@ -78,15 +74,9 @@ namespace Microsoft.Xna.Framework.Net
         // Sends the packet to one gamer of the session.
         public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
-            if (recipient == null)
-                throw new ArgumentNullException("recipient");
             Session.ThrowIfDisposed();
 
             LocalNetworkGamer local = recipient as LocalNetworkGamer;
-            if (recipient.Session != Session || local == null)
-                throw new ArgumentException("The recipient is not a gamer of this session.", "recipient");
 
             byte[] packet = data.ToArray();
             data.Clear();

@@ -39,9 +39,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession Create(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers)
         {
-            CheckMaxLocalGamers(maxLocalGamers);
-            if (maxGamers < maxLocalGamers)
-                throw new ArgumentOutOfRangeException("maxGamers", "maxGamers must be at least maxLocalGamers.");
             CheckSessionType(sessionType);
 
             // Local: the gamers signed in on this machine, in player order, up to maxLocalGamers.
@@ -57,7 +54,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession Find(NetworkSessionType sessionType, int maxLocalGamers)
         {
-            CheckMaxLocalGamers(maxLocalGamers);
             CheckSessionType(sessionType);
 
             // A local session lives only with the gamers who created it: there is none to join.
@@ -147,24 +143,16 @@ namespace Microsoft.Xna.Framework.Net
                 throw new ObjectDisposedException("NetworkSession");
         }
 
-        private static void CheckMaxLocalGamers(int maxLocalGamers)
-        {
-            if (maxLocalGamers < 1 || maxLocalGamers > MaxLocalGamersLimit)
-                throw new ArgumentOutOfRangeException("maxLocalGamers", "maxLocalGamers must be between 1 and 4.");
-        }
-
         private static void CheckSessionType(NetworkSessionType sessionType)
         {
             switch (sessionType)
             {
-                case NetworkSessionType.Local:
+                default:
                     return;
                 case NetworkSessionType.SystemLink:
                     throw new NetworkNotAvailableException("System link needs a network transport, which this machine's stand-in does not have.");
                 case NetworkSessionType.PlayerMatch:
                     throw new GamerPrivilegeException("A player match is an Xbox LIVE session and needs a LIVE profile; the only profile here is signed in locally.");
-                default:
-                    throw new ArgumentOutOfRangeException("sessionType");
             }
         }
     }

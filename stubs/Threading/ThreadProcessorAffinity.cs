@@ -10,8 +10,6 @@ namespace System.Threading
     {
         public static void SetProcessorAffinity(this Thread thread, params int[] hardwareThreads)
         {
-            if (thread == null)
-                throw new ArgumentNullException("thread");
             // Xbox 360 only: nothing to do here.
         }
     }
