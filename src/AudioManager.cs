@@ -155,7 +155,9 @@ namespace CYLATO
                 emitter.Forward = cue3D.Emitter.Forward;
                 emitter.Up = cue3D.Emitter.Up;
                 emitter.Velocity = cue3D.Emitter.Velocity;
-                cue3D.Cue.Apply3D(listener, emitter);
+                // MonoGame throws when rounding puts the pan a hair past 1 (an emitter straight to
+                // the listener's side); the cue keeps its last pan for that frame.
+                try { cue3D.Cue.Apply3D(listener, emitter); } catch (ArgumentOutOfRangeException) { }
             }
         }
     }

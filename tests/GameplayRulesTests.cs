@@ -119,6 +119,36 @@ namespace CYLATO.Tests
             Assert.Equal(0, player.GetBoneTransforms().Translation.X);
         }
 
+        sealed class Emitter : IAudioEmitter
+        {
+            public Vector3 Position { get; set; }
+            public Vector3 Forward { get { return Vector3.Forward; } }
+            public Vector3 Up { get { return Vector3.Up; } }
+            public Vector3 Velocity { get { return Vector3.Zero; } }
+        }
+
+        [Fact]
+        public void A3DSoundStraightToTheListenersSideKeepsPlaying()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameDriver.Run(() =>
+                {
+                    // The match turns the listener with the pod; an emitter exactly to its side
+                    // gives a pan of 1 give or take rounding.
+                    for (int i = 1; i <= 50; i++)
+                    {
+                        Vector3 forward = Vector3.Normalize(new Vector3(-(float)Math.Cos(i * 0.0007), 0, (float)Math.Sin(i * 0.0007)));
+                        Global.audioManager.Listener.Position = Vector3.Zero;
+                        Global.audioManager.Listener.Forward = forward;
+                        Global.audioManager.Listener.Up = Vector3.Up;
+                        Global.audioManager.Play3DCue("laser", new Emitter { Position = -100 * Vector3.Cross(Vector3.Up, forward) });
+                        Global.audioManager.Update(Step(0.016));
+                    }
+                });
+            }
+        }
+
         [Fact]
         public void EveryArenaLeadsFromEachSpawnToEachEscapeAlongLinkedWaypoints()
         {
