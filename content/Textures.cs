@@ -37,10 +37,13 @@ namespace ContentBuilder
         public static void Write(string dir)
         {
             // Full-screen pictures (drawn at 0,0 or stretched over the 1280x720 viewport).
-            Solid(dir, "textures/help_txt", 1280, 720, new Color(40, 60, 90));
             Solid(dir, "textures/logolive", 1280, 720, new Color(25, 75, 85));
             Solid(dir, "textures/controlers", 1280, 720, new Color(45, 70, 50));
-            Solid(dir, "textures/credits", 1280, 720, new Color(70, 50, 80));
+
+            // Text pictures drawn over their screen's title: a panel below the title, transparent
+            // elsewhere.
+            Panel(dir, "textures/help_txt", new Color(40, 60, 90));
+            Panel(dir, "textures/credits", new Color(70, 50, 80));
 
             // Arena previews: drawn 510 wide from 340 - 30 = 310 pixels above the safe area's
             // bottom, so 510x310 ends exactly there. Locked previews are the same colour greyed.
@@ -126,6 +129,11 @@ namespace ContentBuilder
         static void Solid(string dir, string name, int width, int height, Color color)
         {
             Write(dir, name, width, height, (x, y) => color);
+        }
+
+        static void Panel(string dir, string name, Color color)
+        {
+            Write(dir, name, 1280, 720, (x, y) => x >= 240 && x < 1040 && y >= 320 && y < 620 ? color : Color.Transparent);
         }
 
         /// <summary>Top colour to bottom colour, row by row.</summary>

@@ -14,7 +14,8 @@ namespace CYLATO
     /// </summary>
     internal class HelpScreen : GameScreen
     {
-        const string menuTitle = "help";
+        protected string menuTitle = "help";
+        protected string textureName = "textures\\help_txt";
         Texture2D tex;
         Texture2D texB;
 
@@ -26,7 +27,7 @@ namespace CYLATO
 
         public override void LoadContent()
         {
-            tex     = Global.content.Load<Texture2D>("textures\\help_txt");
+            tex     = Global.content.Load<Texture2D>(textureName);
             texB    = Global.content.Load<Texture2D>("textures\\Bback");
         }
 

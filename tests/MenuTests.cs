@@ -73,7 +73,7 @@ namespace CYLATO.Tests
                 foreach (Keys back in new[] { Keys.Escape, Keys.Tab })
                 {
                     Choose(driver, Help);
-                    Assert.True(driver.Until(() => driver.Top is HelpScreen));
+                    Assert.True(driver.Until(() => driver.Top?.GetType() == typeof(HelpScreen)));
                     driver.Press(back);
                     Assert.True(driver.Until(() => driver.Top is MainMenuScreen));
                     driver.Press(Keys.Up);
