@@ -114,9 +114,7 @@ namespace ContentBuilder
 
         /// <summary>
         /// A pod: the box as one skinned part (opaque effect, which has the skinned parameters), the
-        /// same box as a skinned shadow part (BELBEDORModel.Initialize sets the animation index on
-        /// the first skinned shadow part whenever the model has skinning data, so it must exist),
-        /// the skinning data and the skin animation texture.
+        /// same box as a skinned shadow part, the skinning data and the skin animation texture.
         /// </summary>
         static void Pod(string dir, string asset, Vector4 colour)
         {
@@ -133,8 +131,7 @@ namespace ContentBuilder
         /// The pod skeleton: bone 0 is the root, bones 1..14 hang from it; every bone rests at the
         /// root except bone 14, the turret mount on top of the pod. Both clips hold this rest pose
         /// (anim01 standing, anim02 moving), each with two keyframes: at 0 and at the clip's end.
-        /// SkinAnimationPlayer steps past a keyframe once its time is behind the clip time and reads
-        /// the next one, so the last keyframe must lie at the end of the clip. Texture rows:
+        /// Texture rows:
         /// anim01 uses rows 0..1 (startindex 0), anim02 rows 2..3 (startindex 2).
         /// </summary>
         static SkinningDataMirror PodSkinning()

@@ -342,10 +342,10 @@ namespace CYLATO
 			List<lightningKeyframe> keyframes = CurrentAnim.Keyframes;
 			// if the next key frame was due pass it by one time frame
 			//and change the animation transform states
-			if (keyframes[currentKeyFrame].time < CurrentTime)
+			if (currentKeyFrame + 1 < keyframes.Count && keyframes[currentKeyFrame].time < CurrentTime)
 			{
 				// Once the current keyframe's time has passed, the player moves to the next
-				// keyframe and takes its positions at once. With keyframes at 0, 0.1 and 0.2 s, a
+				// keyframe, if there is one, and takes its positions at once. With keyframes at 0, 0.1 and 0.2 s, a
 				// first Update at 0.05 s passes keyframe 0 and shows keyframe 1's positions. Only
 				// one step is taken per call, so a jump over several keyframes is caught up over
 				// later calls.
@@ -513,7 +513,7 @@ namespace CYLATO
 			CurrentTime = time;
 			// if the next key frame was due pass it by one time frame
 			//and change the bone transform states
-			if (boneKeyframes[0][currentKeyFrame].time < CurrentTime)
+			if (currentKeyFrame + 1 < boneKeyframes[0].Count && boneKeyframes[0][currentKeyFrame].time < CurrentTime)
 			{
 				// Only bone 0's keyframe times decide when the step happens; every other bone
 				// takes its keyframe at the same index, whatever its own times say.

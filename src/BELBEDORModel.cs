@@ -364,7 +364,7 @@ namespace CYLATO
                 skinPlayer.Update(TimeSpan.FromMilliseconds(0), true);
                 bones = skinPlayer.GetBoneTransforms();
                 effectAnimIndex.SetValue((float)skinPlayer.index);
-                effectShadowAnimIndex.SetValue((float)skinPlayer.index);
+                if (effectShadowAnimIndex != null) effectShadowAnimIndex.SetValue((float)skinPlayer.index);
             }
         }
         public void PlayAnim(string name)
@@ -376,7 +376,7 @@ namespace CYLATO
                 skinPlayer.Update(TimeSpan.FromMilliseconds(0), true);
                 bones = skinPlayer.GetBoneTransforms();
                 effectAnimIndex.SetValue((float)skinPlayer.index);
-                effectShadowAnimIndex.SetValue((float)skinPlayer.index);
+                if (effectShadowAnimIndex != null) effectShadowAnimIndex.SetValue((float)skinPlayer.index);
             }
         }
 
@@ -394,7 +394,7 @@ namespace CYLATO
                 skinPlayer.Update(gameTime.ElapsedGameTime, true);
                 bones = skinPlayer.GetBoneTransforms();
                 effectAnimIndex.SetValue((float)skinPlayer.index);
-                effectShadowAnimIndex.SetValue((float)skinPlayer.index);
+                if (effectShadowAnimIndex != null) effectShadowAnimIndex.SetValue((float)skinPlayer.index);
             }
 
 
@@ -1152,7 +1152,7 @@ namespace CYLATO
         {
             int member = 0;
 
-            if (modelPartsSkin.Count > 0)
+            if (modelPartsShadowSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsShadowSkin.Count; i++)
                 {
@@ -1252,7 +1252,7 @@ namespace CYLATO
         {
             int member = 0;
 
-            if (modelPartsSkin.Count > 0)
+            if (modelPartsShadowSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsShadowSkin.Count; i++)
                 {

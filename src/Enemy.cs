@@ -340,6 +340,7 @@ namespace CYLATO
                         }
                         else
                         {
+                            WayPointIndex--; // the step below moves on along this path
                             float random = (float)rand.NextDouble();
                             float scale = 0.999f * random * (float)WayPointMap.waypoint.points[index].path.Count;
                             int val = (int)scale;
@@ -381,6 +382,7 @@ namespace CYLATO
                         }
                         else
                         {
+                            WayPointIndex++; // the step below moves on along this path
                             float random = (float)rand.NextDouble();
                             float scale = 0.999f * random * (float)WayPointMap.waypoint.points[index].path.Count;
                             int val = (int)scale;
@@ -476,8 +478,8 @@ namespace CYLATO
             state.Forward.Z = facing.Y;
             state.Forward.Normalize();
 
-            state.Position.X += Velocity.X;
-            state.Position.Z += Velocity.Z;
+            state.Position.X += state.Velocity.X;
+            state.Position.Z += state.Velocity.Z;
 
             state.Velocity.X *= Friction;
             state.Velocity.Z *= Friction;

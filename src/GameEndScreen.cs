@@ -41,6 +41,10 @@ namespace CYLATO
             }
             Array.Sort(playersort, playerindices);
         }
+        public override void UnloadContent()
+        {
+            content.Unload();
+        }
         public override void HandleInput(InputState input)
         {
             int playerindex = (int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One);

@@ -40,6 +40,11 @@ namespace CYLATO
             texA = content.Load<Texture2D>("textures\\xboxControllerButtonA");
         }
 
+        public override void UnloadContent()
+        {
+            content.Unload();
+        }
+
         public override void HandleInput(InputState input)
         {
             int playerIndex = (int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One);

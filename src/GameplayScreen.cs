@@ -133,6 +133,7 @@ namespace CYLATO
 		}
 		static List<movingStar> listmovingStars = new List<movingStar>();
 		public static AutoResetEvent eventThreadStart1 = new AutoResetEvent(false);
+		public static AutoResetEvent eventThreadDone1 = new AutoResetEvent(false);
 				
 		float timeScoreScale = 0;
 		float scoreScale = 1;
@@ -286,6 +287,7 @@ namespace CYLATO
 
 					eventThreadStart1.Reset();
 					DebugSystem.Instance.TimeRuler.EndMark(1, "thread1");
+					eventThreadDone1.Set();
 				}
 			};
 
@@ -740,6 +742,9 @@ namespace CYLATO
 			myThread1 = null;
 			eventThreadStart1.Set();
 			worker.Join();
+			foreach (GraphicsResource resource in new GraphicsResource[] { RenderTarget1, RenderTarget2, shadowRenderTarget, colorRT, distortRT, glowRT, blurRT1, blurRT2, combineRT,
+				bsChannelAll, bsChannelNone, bsChannel1, bsChannel2, bsChannel3, bsChannel4 })
+				resource.Dispose();
 			content.Unload();
 			DebugSystem.Instance.TimeRuler.ResetLog();
 		}
@@ -896,12 +901,14 @@ namespace CYLATO
 				framesSinceLastSend = 0;
 			}
 
-			// Wake the worker thread that updates particles, teleporters and items.
+			// Wake the worker thread that updates particles, teleporters and items, and wait until
+			// it is done, since the rest of the frame uses them too.
 			if (IsActive)
 			{
 				GGgameTime = gameTime;
 				
 				eventThreadStart1.Set();
+				eventThreadDone1.WaitOne();
 
 			}
 			else GGgameTime = gameTime0;
@@ -1635,7 +1642,7 @@ namespace CYLATO
 								itemType itypeItem;
 								int indexItem;
 
-								int indexItemB = Global.itemManager.checkCollision(id, Global.players[numGamer].Position, 96, out itypeItem, out indexItem);
+								int indexItemB = Global.itemManager.checkCollision(id, Global.players[numGamer].Position, 64, out itypeItem, out indexItem);
 
 								if (indexItemB != -1)
 								{

@@ -318,6 +318,7 @@ namespace CYLATO
         /**************************************************************/
         public void Add(itemType t, int v, Vector3 p)
         {
+            if (firstFree == lastFree) return;
             switch (t)
             {
                 case itemType.bonus: numBonus++; break;

@@ -423,7 +423,7 @@ namespace CYLATO
 
             }
             if (nVertices == 0) return;
-            vertexBuffer.SetData(pVertices, 0, nVertices * 4, SetDataOptions.NoOverwrite);
+            vertexBuffer.SetData(pVertices, 0, nVertices * 4, SetDataOptions.Discard);
         }
         /***********************************************************/
         public void Draw(Matrix World, Matrix ViewProj)

@@ -50,6 +50,7 @@ namespace CYLATO
         /// from that point.
         /// </summary>
         GameTime loadStartTime;
+        TimeSpan loadElapsed;
         TimeSpan loadAnimationTimer;
 
         private Texture2D controls;
@@ -211,7 +212,9 @@ namespace CYLATO
             // ticks, about 33 ms.
             TimeSpan currentElapsed = TimeSpan.FromTicks(currentDelta * TimeSpan.TicksPerSecond / System.Diagnostics.Stopwatch.Frequency);
 
-            return new GameTime(loadStartTime.TotalGameTime + currentElapsed, currentElapsed);
+            loadElapsed += currentElapsed;
+
+            return new GameTime(loadStartTime.TotalGameTime + loadElapsed, currentElapsed);
         }
 
         private void DrawLoadAnimation(GameTime gameTime)

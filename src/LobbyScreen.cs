@@ -482,7 +482,7 @@ namespace CYLATO
 				if (++i == 8) // start a second column after eight gamers
 				{
 					anchor.X += 433;
-					anchor.Y = 300;
+					anchor.Y = 360;
 				}
 				else
 				{

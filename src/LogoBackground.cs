@@ -67,7 +67,7 @@ namespace CYLATO
             // Checks all four gamepad slots, so a press on any controller skips the splash.
             for (int i = 0; i < 4; i++)
             {
-                if (input.CurrentGamePadStates[i].Buttons.A == ButtonState.Pressed)
+                if (input.CurrentGamePadStates[i].Buttons.A == ButtonState.Pressed && !IsExiting)
                 {
                     this.ExitScreen();
                     Global.screenManager.AddScreen(new BackgroundScreen());
@@ -79,7 +79,7 @@ namespace CYLATO
         {
             Elapsedtime += gameTime.ElapsedGameTime;
 
-            if (Elapsedtime > TimeSpan.FromSeconds(3))
+            if (Elapsedtime > TimeSpan.FromSeconds(3) && !IsExiting)
             {
                 this.ExitScreen();
                 Global.screenManager.AddScreen(new BackgroundScreen());

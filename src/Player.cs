@@ -150,7 +150,8 @@ namespace CYLATO
                     profile = gamer2.EndGetProfile(result);
 
                     name = gamer2.Gamertag;
-                    icon = Texture2D.FromStream(Global.graphicsDevice, profile.GetGamerPicture());
+                    using (System.IO.Stream picture = profile.GetGamerPicture())
+                        icon = Texture2D.FromStream(Global.graphicsDevice, picture);
 
                 }, gamer);
             }
@@ -924,6 +925,7 @@ namespace CYLATO
                                     }
                                     else
                                     {
+                                        WayPointIndex--; // the step below moves on along this path
                                         float r = (float)rand.NextDouble();
                                         float p = 0.999f * r * (float)WayPointMap.waypoint.points[pos].path.Count;
                                         int n = (int)p;
@@ -963,6 +965,7 @@ namespace CYLATO
                                     }
                                     else
                                     {
+                                        WayPointIndex++; // the step below moves on along this path
                                         float r = (float)rand.NextDouble();
                                         float p = 0.999f * r * (float)WayPointMap.waypoint.points[pos].path.Count;
                                         int n = (int)p;
@@ -1271,7 +1274,7 @@ namespace CYLATO
             packetWriter.Write(simulationState.Velocity);
             packetWriter.Write(simulationState.Rotation);
             packetWriter.Write(simulationState.TurretRotation);
-            packetWriter.Write(moveInput * currentspeed);
+            packetWriter.Write(moveInput);
             packetWriter.Write(turretInput);
             packetWriter.Write(buttonsInput);
 

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CYLATO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -117,6 +118,103 @@ namespace CYLATO.Tests
             Assert.Equal(2, player.GetBoneTransforms().Translation.X);
             player.Update(TimeSpan.FromSeconds(1.5), true);
             Assert.Equal(0, player.GetBoneTransforms().Translation.X);
+        }
+
+        [Fact]
+        public void LightningAndSkinPlayersHoldTheLastKeyFrameUntilTheClipEnds()
+        {
+            // Keyframes at 0, 1 and 2 s in a 3 s clip: from 2 s to 3 s the last one holds.
+            lightningAnimatedData lightningData = (lightningAnimatedData)Activator.CreateInstance(typeof(lightningAnimatedData), true);
+            lightningAnimation lightningClip = (lightningAnimation)Activator.CreateInstance(typeof(lightningAnimation), true);
+            lightningClip.Duration = TimeSpan.FromSeconds(3);
+            lightningClip.Keyframes = new List<lightningKeyframe>();
+            for (int n = 0; n < 3; n++)
+            {
+                lightningKeyframe frame = (lightningKeyframe)Activator.CreateInstance(typeof(lightningKeyframe), true);
+                frame.time = TimeSpan.FromSeconds(n);
+                frame.pos1 = new Vector3(n, 0, 0);
+                lightningClip.Keyframes.Add(frame);
+            }
+            lightningAnimationPlayer lightning = new lightningAnimationPlayer(lightningData);
+            lightning.StartAnim(lightningClip);
+
+            SkinningData skinData = (SkinningData)Activator.CreateInstance(typeof(SkinningData), true);
+            skinData.BindPose = new List<Matrix> { Matrix.Identity, Matrix.Identity };
+            SkinAnimation skinClip = (SkinAnimation)Activator.CreateInstance(typeof(SkinAnimation), true);
+            skinClip.Duration = TimeSpan.FromSeconds(3);
+            skinClip.boneKeyframes = new List<List<KeyFrame>>();
+            for (int bone = 0; bone < 2; bone++)
+            {
+                skinClip.boneKeyframes.Add(new List<KeyFrame>());
+                for (int n = 0; n < 3; n++)
+                {
+                    KeyFrame frame = (KeyFrame)Activator.CreateInstance(typeof(KeyFrame), true);
+                    frame.time = TimeSpan.FromSeconds(n);
+                    frame.transform = Matrix.CreateTranslation(n, 0, 0);
+                    skinClip.boneKeyframes[bone].Add(frame);
+                }
+            }
+            SkinAnimationPlayer skin = new SkinAnimationPlayer(skinData);
+            skin.StartAnim(skinClip);
+
+            lightning.Update(TimeSpan.FromSeconds(2.5), false);
+            skin.Update(TimeSpan.FromSeconds(2.5), false);
+            for (int i = 0; i < 4; i++)
+            {
+                lightning.Update(TimeSpan.FromSeconds(0.1), true);
+                skin.Update(TimeSpan.FromSeconds(0.1), true);
+            }
+            Assert.Equal(2, lightning.GetP1().X);
+            Assert.Equal(2, skin.GetBoneTransforms()[1].Translation.X);
+            Assert.Equal(2, skin.index);
+        }
+
+        [Fact]
+        public void APodWithoutSkinnedShadowPartsStillAnimates()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameDriver.Run(() =>
+                {
+                    ContentManager content = new ContentManager(Global.game.Services, "Content");
+                    BELBEDORModel pod = content.Load<BELBEDORModel>("game\\models\\pod01\\pod");
+                    ((List<ModelPart>)typeof(BELBEDORModel).GetField("modelPartsShadowSkin", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pod)).Clear();
+                    pod.Initialize(Global.graphicsDevice);
+                    pod.PlayAnim("anim02");
+                    pod.Update(Step(0.5));
+                    Assert.Equal(3, pod.skinPlayer.index);
+                    content.Unload();
+                });
+            }
+        }
+
+        [Fact]
+        public void AnEnemyLeavesAJunctionForAWaypointNextToItAndMovesAsSoonAsItGainsSpeed()
+        {
+            ContentManager content = new ContentManager(new GameServiceContainer(), "Content");
+            Intersection.collisionMAP = content.Load<CollisionMap>("game\\map01\\collision");
+            Intersection.grid = new Grid();
+            WayPointMap.waypoint = content.Load<WayPointList>("game\\map01\\MapWayPoints");
+            // The junction with the fewest paths, where keeping the current path is likeliest.
+            WAYPOINT junction = WayPointMap.waypoint.points.Where(w => w.path.Count > 1).OrderBy(w => w.path.Count).First();
+            WayPointMap.enemypoints = new List<Vector3> { junction.pos };
+            for (int trial = 0; trial < 40; trial++)
+            {
+                Enemy enemy = new Enemy(0, 0);
+                enemy.Initialize();
+                bool moving = false;
+                for (int step = 0; step < 120; step++)
+                {
+                    Vector3 before = enemy.Position;
+                    enemy.UpdateLocal();
+                    if (!moving && enemy.Velocity != Vector3.Zero)
+                    {
+                        Assert.NotEqual(before, enemy.Position);
+                        moving = true;
+                    }
+                }
+                Assert.True(Vector3.Distance(junction.pos, enemy.Position) > 10, "the enemy stays at the junction");
+            }
         }
 
         sealed class Emitter : IAudioEmitter

@@ -50,6 +50,20 @@ namespace CYLATO.Tests
         }
 
         [Fact]
+        public void AnAJustBeforeTheLogoEndsLeadsToOneTitle()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                LogoBackground logo = (LogoBackground)driver.Top;
+                FieldInfo elapsed = typeof(LogoBackground).GetField("Elapsedtime", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(driver.Until(() => (TimeSpan)elapsed.GetValue(logo) > TimeSpan.FromSeconds(2.7)));
+                driver.Press(Keys.Enter);
+                driver.Frames(60);
+                Assert.Single(driver.Screens.OfType<BackgroundScreen>());
+            }
+        }
+
+        [Fact]
         public void UpAndDownMoveTheSelectionAroundTheSixEntries()
         {
             using (GameDriver driver = GameDriver.AtMainMenu())
