@@ -318,15 +318,14 @@ namespace CYLATO
         /**************************************************************/
         public void Add(itemType t, int v, Vector3 p)
         {
-            if (firstFree == lastFree) return;
-            switch (t)
-            {
-                case itemType.bonus: numBonus++; break;
-                case itemType.star: numStars++; break;
-                case itemType.weapon: numWeapons++; break;
-            }
             if (firstFree != lastFree)
             {
+                switch (t)
+                {
+                    case itemType.bonus: numBonus++; break;
+                    case itemType.star: numStars++; break;
+                    case itemType.weapon: numWeapons++; break;
+                }
                 int i = FreeList[firstFree];
                 Items[i].type = t;
                 Items[i].val = v;
