@@ -81,7 +81,6 @@ namespace CYLATO
 
         public void Initialize(GraphicsDevice device, bool instanced = false)
         {
-            int lightningvertexCount = listLightning.Count;
 
             
 
@@ -387,8 +386,6 @@ namespace CYLATO
 
         public void Update(GameTime gameTime)
         {
-            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             if (skinData != null)
             {
                 skinPlayer.Update(gameTime.ElapsedGameTime, true);
@@ -518,7 +515,7 @@ namespace CYLATO
 
         private int _Draw(Matrix World, RenderTarget2D shadowmap)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelParts.Count; i++)
             {
@@ -538,7 +535,7 @@ namespace CYLATO
 
                     if (Global.cam.frustum.Contains(bb) != ContainmentType.Disjoint)
                     {
-                        member++;
+                        partsDrawn++;
                         Effect effect = meshPart.Effect;
                         
                         meshPart.WorldParam.SetValue(World);
@@ -558,11 +555,11 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawAnim(Matrix World, RenderTarget2D shadowmap)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsAnim[i];
@@ -582,7 +579,7 @@ namespace CYLATO
 
                     if (Global.cam.frustum.Contains(bb) != ContainmentType.Disjoint)
                     {
-                        member++;
+                        partsDrawn++;
 
 
                         Effect effect = meshPart.Effect;
@@ -603,17 +600,17 @@ namespace CYLATO
                 }
 
             }
-            return member;
+            return partsDrawn;
         }
         private int _DrawSkin(Matrix World, RenderTarget2D shadowmap)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             if (modelPartsSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsSkin.Count; i++)
                 {
-                    member++;
+                    partsDrawn++;
 
                     ModelPart meshPart = modelPartsSkin[i];
                     Effect effect = meshPart.Effect;
@@ -633,7 +630,7 @@ namespace CYLATO
                     }
                 }
             }
-            return member;
+            return partsDrawn;
         }
 
         public int Draw2(Matrix World, RenderTarget2D shadowmap , Effect neweffect)
@@ -648,7 +645,7 @@ namespace CYLATO
 
         private int _Draw2(Matrix World, RenderTarget2D shadowmap, Effect neweffect)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelParts.Count; i++)
             {
@@ -668,7 +665,7 @@ namespace CYLATO
 
                     if (Global.cam.frustum.Contains(bb) != ContainmentType.Disjoint)
                     {
-                        member++;
+                        partsDrawn++;
                         Effect effect = neweffect;
 
                         effect.Parameters["World"].SetValue(World);
@@ -686,11 +683,11 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawAnim2(Matrix World, RenderTarget2D shadowmap, Effect neweffect)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsAnim[i];
@@ -709,7 +706,7 @@ namespace CYLATO
 
                     if (Global.cam.frustum.Contains(bb) != ContainmentType.Disjoint)
                     {
-                        member++;
+                        partsDrawn++;
 
                         Effect effect = neweffect;
                         effect.Parameters["World"].SetValue(Local);
@@ -728,17 +725,17 @@ namespace CYLATO
                 }
 
             }
-            return member;
+            return partsDrawn;
         }
         private int _DrawSkin2(Matrix World, RenderTarget2D shadowmap, Effect neweffect)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             if (modelPartsSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsSkin.Count; i++)
                 {
-                    member++;
+                    partsDrawn++;
 
                     ModelPart meshPart = modelPartsSkin[i];
                     Effect effect = neweffect;
@@ -757,7 +754,7 @@ namespace CYLATO
                     }
                 }
             }
-            return member;
+            return partsDrawn;
         }
 
 
@@ -773,13 +770,13 @@ namespace CYLATO
 
         private int _DrawInstance(Matrix World, RenderTarget2D shadowmap)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelParts.Count; i++)
             {
                 ModelPart meshPart = modelParts[i];
 
-                member++;
+                partsDrawn++;
                 Effect effect = meshPart.Effect;
 
                 meshPart.WorldParam.SetValue(World);
@@ -807,16 +804,16 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawAnimInstance(Matrix World, RenderTarget2D shadowmap)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -840,17 +837,17 @@ namespace CYLATO
 
 
             }
-            return member;
+            return partsDrawn;
         }
         private int _DrawSkinInstance(Matrix World, RenderTarget2D shadowmap)
         {       
-            int member = 0;
+            int partsDrawn = 0;
 
             if (modelPartsSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsSkin.Count; i++)
                 {
-                    member++;
+                    partsDrawn++;
 
                     ModelPart meshPart = modelPartsSkin[i];
                     Effect effect = meshPart.Effect;
@@ -874,7 +871,7 @@ namespace CYLATO
                     }
                 }
             }
-            return member;
+            return partsDrawn;
         }
 
         public int DrawAlpha(Matrix World)
@@ -887,13 +884,13 @@ namespace CYLATO
 
         private int _DrawAlpha(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelPartsAlpha.Count; i++)
             {
                 ModelPart meshPart = modelPartsAlpha[i];
 
-                member++;
+                partsDrawn++;
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(World);
 
@@ -914,18 +911,18 @@ namespace CYLATO
                 graph.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.VertexCount, 0, meshPart.TriangleCount);
             }
 
-            return member;
+            return partsDrawn;
 
         }
 
         private int _DrawAlphaAnim(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsAlphaAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsAlphaAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -946,7 +943,7 @@ namespace CYLATO
                 effect.CurrentTechnique.Passes[1].Apply();
                 graph.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.VertexCount, 0, meshPart.TriangleCount);
             }
-            return member;
+            return partsDrawn;
         }
         
         public int DrawAlphaInstance(Matrix World)
@@ -958,12 +955,12 @@ namespace CYLATO
         }
         private int _DrawAlphaInstance(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelPartsAlpha.Count; i++)
             {
                 ModelPart meshPart = modelPartsAlpha[i];
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(World);
@@ -990,16 +987,16 @@ namespace CYLATO
                 graph.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.VertexCount, 0, meshPart.TriangleCount, instancesCount);
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawAlphaAnimInstance(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsAlphaAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsAlphaAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -1022,7 +1019,7 @@ namespace CYLATO
                 effect.CurrentTechnique.Passes[1].Apply();
                 graph.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.VertexCount, 0, meshPart.TriangleCount, instancesCount);
             }
-            return member;
+            return partsDrawn;
         }
 
         public int DrawDistorter(Matrix World)
@@ -1035,12 +1032,12 @@ namespace CYLATO
         }
         private int _DrawDistorter(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelPartsDistorter.Count; i++)
             {
                 ModelPart meshPart = modelPartsDistorter[i];
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(World);
@@ -1057,16 +1054,16 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawDistorterAnim(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsDistorterAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsDistorterAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -1082,7 +1079,7 @@ namespace CYLATO
                 }
             }
          
-            return member;
+            return partsDrawn;
         }
 
 
@@ -1098,13 +1095,13 @@ namespace CYLATO
 
         private int _DrawShadow(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelPartsShadow.Count; i++)
             {
                 ModelPart meshPart = modelPartsShadow[i];
 
-                member++;
+                partsDrawn++;
                 Effect effect = meshPart.Effect;
 
                 meshPart.WorldParam.SetValue(World);
@@ -1121,16 +1118,16 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawShadowAnim(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsShadowAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsShadowAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -1146,17 +1143,17 @@ namespace CYLATO
                     graph.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.VertexCount, 0, meshPart.TriangleCount);
                 }
             }
-            return member;
+            return partsDrawn;
         }
         private int _DrawShadowSkin(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             if (modelPartsShadowSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsShadowSkin.Count; i++)
                 {
-                    member++;
+                    partsDrawn++;
 
                     ModelPart meshPart = modelPartsShadowSkin[i];
                     Effect effect = meshPart.Effect;
@@ -1175,7 +1172,7 @@ namespace CYLATO
                     }
                 }
             }
-            return member;
+            return partsDrawn;
         }
 
         public int DrawShadowInstance(Matrix World)
@@ -1189,13 +1186,13 @@ namespace CYLATO
 
         private int _DrawShadowInstance(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             for (int i = 0; i < modelPartsShadow.Count; i++)
             {
                 ModelPart meshPart = modelPartsShadow[i];
 
-                member++;
+                partsDrawn++;
                 Effect effect = meshPart.Effect;
 
                 meshPart.WorldParam.SetValue(World);
@@ -1215,16 +1212,16 @@ namespace CYLATO
                 }
             }
 
-            return member;
+            return partsDrawn;
         }
         private int _DrawShadowAnimInstance(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
             for (int i = 0; i < modelPartsShadowAnim.Count; i++)
             {
                 ModelPart meshPart = modelPartsShadowAnim[i];
                 Matrix Local = meshPart.animPlayer.GetBoneTransforms() * World;
-                member++;
+                partsDrawn++;
 
                 Effect effect = meshPart.Effect;
                 meshPart.WorldParam.SetValue(Local);
@@ -1246,17 +1243,17 @@ namespace CYLATO
            
         }
             }
-            return member;
+            return partsDrawn;
         }
         private int _DrawShadowSkinInstance(Matrix World)
         {
-            int member = 0;
+            int partsDrawn = 0;
 
             if (modelPartsShadowSkin.Count > 0)
             {
                 for (int i = 0; i < modelPartsShadowSkin.Count; i++)
                 {
-                    member++;
+                    partsDrawn++;
 
                     ModelPart meshPart = modelPartsShadowSkin[i];
                     Effect effect = meshPart.Effect;
@@ -1278,7 +1275,7 @@ namespace CYLATO
                     }
                 }
             }
-            return member;
+            return partsDrawn;
         }
     }
 }

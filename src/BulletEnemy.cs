@@ -10,7 +10,7 @@ namespace CYLATO
 
         bool valid;
         ParticleEmitter trailEmitters;
-        int playerindex;
+        int enemyindex;
 
         Vector3 position;
         Vector3 velocity;
@@ -20,16 +20,16 @@ namespace CYLATO
 
         internal BulletEnemy() { }
 
-        public BulletEnemy(Vector3 pos, Vector3 vel, int pindex)
+        public BulletEnemy(Vector3 pos, Vector3 vel, int eindex)
         {
-            Reset(pos, vel, pindex);
+            Reset(pos, vel, eindex);
         }
 
-        internal void Reset(Vector3 pos, Vector3 vel, int pindex)
+        internal void Reset(Vector3 pos, Vector3 vel, int eindex)
         {
             valid = true;
             age = 0f;
-            playerindex = pindex;
+            enemyindex = eindex;
 
             position = pos;
             velocity = vel;
@@ -52,21 +52,21 @@ namespace CYLATO
             int j = (int)((position.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
             int gridcell = i + j * Intersection.collisionMAP.sX;
 
-            Vector3 ii = Vector3.Zero;
-            if (Intersection.testCollisionPoint(gridcell, oldpos, position, ref ii))
+            Vector3 intersectionpoint = Vector3.Zero;
+            if (Intersection.testCollisionPoint(gridcell, oldpos, position, ref intersectionpoint))
             {
                 valid = false;
                 trailEmitters.Stop();
                 return false;
             }
 
-            if (playerindex != -1)
+            if (enemyindex != -1)
             {
-                Vector3 pos = Global.enemies[playerindex].Position;
+                Vector3 pos = Global.enemies[enemyindex].Position;
                 float dx = position.X - pos.X;
                 float dz = position.Z - pos.Z;
                 float dist = dx * dx + dz * dz;
-                if (dist > 64f) playerindex = -1;
+                if (dist > 64f) enemyindex = -1;
             }
             else
             {

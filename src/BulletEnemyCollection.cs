@@ -7,12 +7,12 @@ namespace CYLATO
     {
         readonly Pool<BulletEnemy> bullets = new Pool<BulletEnemy>(10, t => t.IsActive);
 
-        public BulletEnemy Create(Vector3 pos, Vector3 vel, int pindex)
+        public BulletEnemy Create(Vector3 pos, Vector3 vel, int eindex)
         {
             lock (bullets)
             {
                 BulletEnemy result = bullets.New();
-                result.Reset(pos, vel, pindex);
+                result.Reset(pos, vel, eindex);
                 return result;
             }
         }

@@ -513,8 +513,8 @@ namespace CYLATO
             simulationState.Rotation = packet.ReadSingle();
             moveInput = packet.ReadVector2();
 
-            float sendTime = (float)gameTime.TotalGameTime.TotalSeconds;
-            float delta = sendTime - timeSent;
+            float now = (float)gameTime.TotalGameTime.TotalSeconds;
+            float delta = now - timeSent;
 
             // keep a rolling average of the clock delta.
             clockDelta.AddValue(delta);

@@ -172,7 +172,7 @@ namespace CYLATO
             float elapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             Vector3 oldpos;
-            Vector3 oldpos2 = Vector3.Zero;
+            Vector3 collisionPoint = Vector3.Zero;
             Vector3 hitPos;
             nParticles = 0;
 
@@ -230,12 +230,12 @@ namespace CYLATO
                         continue;
                     }
 
-                    int currentIndex = (int)((flame[i].Position.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
-                    int currentIndex2 = (int)((flame[i].Position.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
-                    int index = currentIndex + currentIndex2 * Intersection.collisionMAP.sX;
+                    int tileX = (int)((flame[i].Position.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
+                    int tileZ = (int)((flame[i].Position.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
+                    int index = tileX + tileZ * Intersection.collisionMAP.sX;
 
                     #region test
-                    if (Intersection.testCollisionPoint(index, oldpos, flame[i].Position, ref oldpos2))
+                    if (Intersection.testCollisionPoint(index, oldpos, flame[i].Position, ref collisionPoint))
                     {
                         flame[i].playerindex = -1;
                         g_vec.X = flame[i].Position.X;

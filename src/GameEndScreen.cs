@@ -112,10 +112,10 @@ namespace CYLATO
                 }
 
             }
-            Vector2 awoo = Vector2.Zero;
-            awoo.X = Global.SafeArea.X + (Global.SafeArea.Width - texA.Width) / 2;
-            awoo.Y = Global.SafeArea.Y + Global.SafeArea.Height - texA.Height;
-            sb.Draw(texA, awoo, Color.White);
+            Vector2 buttonPosition = Vector2.Zero;
+            buttonPosition.X = Global.SafeArea.X + (Global.SafeArea.Width - texA.Width) / 2;
+            buttonPosition.Y = Global.SafeArea.Y + Global.SafeArea.Height - texA.Height;
+            sb.Draw(texA, buttonPosition, Color.White);
             sb.End();
         }
     }

@@ -76,13 +76,13 @@ namespace CYLATO
 
             sb.Begin();
 
-            string toe = string.Format("press       when ready");
-            Vector2 toes = FontOutline.MeasureString(toe) / 2;
+            string prompt = string.Format("press       when ready");
+            Vector2 promptOrigin = FontOutline.MeasureString(prompt) / 2;
 
             pos.X = Global.SafeArea.Center.X;
             pos.Y = Global.SafeArea.Center.Y;
-            sb.DrawString(FontOutline, toe, pos, Color.White, 0,
-                          toes, 1f, SpriteEffects.None, 0.5f);
+            sb.DrawString(FontOutline, prompt, pos, Color.White, 0,
+                          promptOrigin, 1f, SpriteEffects.None, 0.5f);
 
             sb.Draw(texA, new Vector2(480, 320), Color.White);
 

@@ -2067,28 +2067,28 @@ namespace CYLATO
 			//
 			//flash light
 			//
-			for (int enemies = 0; enemies < Global.enemies.Length; enemies++)
+			for (int indexEnemy = 0; indexEnemy < Global.enemies.Length; indexEnemy++)
 			{
-				Global.enemies[enemies].effectFlashParamViewProj.SetValue(Global.cam.viewprojection);
+				Global.enemies[indexEnemy].effectFlashParamViewProj.SetValue(Global.cam.viewprojection);
 			}
 
 			//search lights
 
 			int currentlightindex = 0;
-			for (int players = 0; players < Global.players.Length; players++)
+			for (int indexPlayer = 0; indexPlayer < Global.players.Length; indexPlayer++)
 			{
-				Global.players[players].effectFlashParamViewProj.SetValue(Global.cam.viewprojection);
-				if (Global.players[players].weaponlight.state && Global.cam.frustum.Contains(Global.players[players].weaponlight.bs) != ContainmentType.Disjoint)
+				Global.players[indexPlayer].effectFlashParamViewProj.SetValue(Global.cam.viewprojection);
+				if (Global.players[indexPlayer].weaponlight.state && Global.cam.frustum.Contains(Global.players[indexPlayer].weaponlight.bs) != ContainmentType.Disjoint)
 				{
 					switch (currentlightindex)
 					{
 						case 0:
 							for (int id = 0; id < L1PositionParam.Count; id++)
 							{
-								L1PositionParam[id].SetValue(Global.players[players].weaponlight.position);
-								L1FalloffParam[id].SetValue(Global.players[players].weaponlight.falloff);
-								L1RangeParam[id].SetValue(Global.players[players].weaponlight.range);
-								L1ColorParam[id].SetValue(Global.players[players].weaponlight.color);
+								L1PositionParam[id].SetValue(Global.players[indexPlayer].weaponlight.position);
+								L1FalloffParam[id].SetValue(Global.players[indexPlayer].weaponlight.falloff);
+								L1RangeParam[id].SetValue(Global.players[indexPlayer].weaponlight.range);
+								L1ColorParam[id].SetValue(Global.players[indexPlayer].weaponlight.color);
 								
 							}
 							break;
@@ -2096,28 +2096,28 @@ namespace CYLATO
 						case 1:
 							for (int id = 0; id < L2PositionParam.Count; id++)
 							{
-								L2PositionParam[id].SetValue(Global.players[players].weaponlight.position);
-								L2FalloffParam[id].SetValue(Global.players[players].weaponlight.falloff);
-								L2RangeParam[id].SetValue(Global.players[players].weaponlight.range);
-								L2ColorParam[id].SetValue(Global.players[players].weaponlight.color);
+								L2PositionParam[id].SetValue(Global.players[indexPlayer].weaponlight.position);
+								L2FalloffParam[id].SetValue(Global.players[indexPlayer].weaponlight.falloff);
+								L2RangeParam[id].SetValue(Global.players[indexPlayer].weaponlight.range);
+								L2ColorParam[id].SetValue(Global.players[indexPlayer].weaponlight.color);
 							}
 							break;
 						case 2:
 							for (int id = 0; id < L3PositionParam.Count; id++)
 							{
-								L3PositionParam[id].SetValue(Global.players[players].weaponlight.position);
-								L3FalloffParam[id].SetValue(Global.players[players].weaponlight.falloff);
-								L3RangeParam[id].SetValue(Global.players[players].weaponlight.range);
-								L3ColorParam[id].SetValue(Global.players[players].weaponlight.color);
+								L3PositionParam[id].SetValue(Global.players[indexPlayer].weaponlight.position);
+								L3FalloffParam[id].SetValue(Global.players[indexPlayer].weaponlight.falloff);
+								L3RangeParam[id].SetValue(Global.players[indexPlayer].weaponlight.range);
+								L3ColorParam[id].SetValue(Global.players[indexPlayer].weaponlight.color);
 							}
 							break;
 						case 3:
 							for (int id = 0; id < L4PositionParam.Count; id++)
 							{
-								L4PositionParam[id].SetValue(Global.players[players].weaponlight.position);
-								L4FalloffParam[id].SetValue(Global.players[players].weaponlight.falloff);
-								L4RangeParam[id].SetValue(Global.players[players].weaponlight.range);
-								L4ColorParam[id].SetValue(Global.players[players].weaponlight.color);
+								L4PositionParam[id].SetValue(Global.players[indexPlayer].weaponlight.position);
+								L4FalloffParam[id].SetValue(Global.players[indexPlayer].weaponlight.falloff);
+								L4RangeParam[id].SetValue(Global.players[indexPlayer].weaponlight.range);
+								L4ColorParam[id].SetValue(Global.players[indexPlayer].weaponlight.color);
 							}
 							break;
 					}

@@ -213,7 +213,7 @@ namespace CYLATO
             // end is blocked?
             if (PathGrid[endpoint.X, endpoint.Y] == 0)
             {
-                int mapIndex = +endpoint.X + endpoint.Y * Intersection.collisionMAP.sX;
+                int mapIndex = endpoint.X + endpoint.Y * Intersection.collisionMAP.sX;
                 int closestIndex = -1;
                 float lastDistance = float.MaxValue;
 
@@ -232,10 +232,10 @@ namespace CYLATO
                         }
                     }
 
-                    Vector3 realStart = Intersection.collisionMAP.adjacentPosition[mapIndex][closestIndex];
+                    Vector3 realEnd = Intersection.collisionMAP.adjacentPosition[mapIndex][closestIndex];
 
-                    endpoint.X = (int)((realStart.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
-                    endpoint.Y = (int)((realStart.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
+                    endpoint.X = (int)((realEnd.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
+                    endpoint.Y = (int)((realEnd.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
                 }
                 else
                 {

@@ -90,48 +90,48 @@ namespace CYLATO
             Vector3 ac = c - a;
             Vector3 ap = p - a;
 
-            float details1 = Vector3.Dot( ab, ap);
-            float details2 = Vector3.Dot( ac, ap);
+            float d1 = Vector3.Dot( ab, ap);
+            float d2 = Vector3.Dot( ac, ap);
 
-            if (details1 <= 0f && details2 <= 0f)
+            if (d1 <= 0f && d2 <= 0f)
                 return a; // barycentric coordinates (1,0,0)
 
             // Check if P in vertex region outside B
             Vector3 bp = p - b;
-            float details3 = Vector3.Dot(ab, bp);
-            float details4 = Vector3.Dot(ac, bp);
+            float d3 = Vector3.Dot(ab, bp);
+            float d4 = Vector3.Dot(ac, bp);
 
-            if (details3 >= 0f && details4 <= details3)
+            if (d3 >= 0f && d4 <= d3)
                 return b; // barycentric coordinates (0,1,0)
 
             // Check if P in edge region of AB, if so return projection of P onto AB
-            float vc = details1 * details4 - details3 * details2;
-            if (vc <= 0f && details1 >= 0f && details3 <= 0f)
+            float vc = d1 * d4 - d3 * d2;
+            if (vc <= 0f && d1 >= 0f && d3 <= 0f)
             {
-                t = details1 / (details1 - details3);
+                t = d1 / (d1 - d3);
                 return a + t * ab; // barycentric coordinates (1-v,v,0)
             }
 
             // Check if P in vertex region outside C
             Vector3 cp = p - c;
-            float details5 = Vector3.Dot(ab, cp);
-            float details6 = Vector3.Dot(ac, cp);
-            if (details6 >= 0f && details5 <= details6)
+            float d5 = Vector3.Dot(ab, cp);
+            float d6 = Vector3.Dot(ac, cp);
+            if (d6 >= 0f && d5 <= d6)
                 return c; // barycentric coordinates (0,0,1)
 
             // Check if P in edge region of AC, if so return projection of P onto AC
-            float vb = details5 * details2 - details1 * details6;
-            if (vb <= 0f && details2 >= 0f && details6 <= 0f)
+            float vb = d5 * d2 - d1 * d6;
+            if (vb <= 0f && d2 >= 0f && d6 <= 0f)
             {
-                u = details2 / (details2 - details6);
+                u = d2 / (d2 - d6);
                 return a + u * ac; // barycentric coordinates (1-w,0,w)
             }
 
             // Check if P in edge region of BC, if so return projection of P onto BC
-            float va = details3 * details6 - details5 * details4;
-            if (va <= 0f && (details4 - details3) >= 0f && (details5 - details6) >= 0f )
+            float va = d3 * d6 - d5 * d4;
+            if (va <= 0f && (d4 - d3) >= 0f && (d5 - d6) >= 0f )
             {
-                u = (details4 - details3) / ((details4 - details3) + (details5 - details6));
+                u = (d4 - d3) / ((d4 - d3) + (d5 - d6));
                 return b + u * (c - b); // barycentric coordinates (0,1-w,w)
             }
 

@@ -223,27 +223,27 @@ namespace CYLATO
                 px /= maxPoints;
                 float size = MathHelper.Lerp(1.0f, 2.0f, px);
 
-                Vector3 pos = p[frame + i - 1].Position;
-                Vector3 pos_prev = p[frame + i].Position;
+                Vector3 pos_prev = p[frame + i - 1].Position;
+                Vector3 pos = p[frame + i].Position;
 
                 float cos = (float)System.Math.Cos(player_rot[pindex][i - 1]);
                 float sin = (float)System.Math.Sin(player_rot[pindex][i - 1]);
 
                 Vector3 rotate_pos_prev = Vector3.Zero; 
-                rotate_pos_prev.X = pos.X * cos + pos.Z * sin;
-                rotate_pos_prev.Y = pos.Y;
-                rotate_pos_prev.Z = -pos.X * sin + pos.Z * cos;
+                rotate_pos_prev.X = pos_prev.X * cos + pos_prev.Z * sin;
+                rotate_pos_prev.Y = pos_prev.Y;
+                rotate_pos_prev.Z = -pos_prev.X * sin + pos_prev.Z * cos;
 
                 cos = (float)System.Math.Cos(player_rot[pindex][i]);
                 sin = (float)System.Math.Sin(player_rot[pindex][i]);
 
                 Vector3 rotate_pos = Vector3.Zero; 
-                rotate_pos.X = pos_prev.X * cos + pos_prev.Z * sin;
-                rotate_pos.Y = pos_prev.Y;
-                rotate_pos.Z = -pos_prev.X * sin + pos_prev.Z * cos;
+                rotate_pos.X = pos.X * cos + pos.Z * sin;
+                rotate_pos.Y = pos.Y;
+                rotate_pos.Z = -pos.X * sin + pos.Z * cos;
 
-                pos = rotate_pos_prev;
-                pos_prev = rotate_pos;
+                pos_prev = rotate_pos_prev;
+                pos = rotate_pos;
 
                 rotate_pos_prev.X += startPoint.X;
                 rotate_pos_prev.Z += startPoint.Z;
@@ -378,28 +378,28 @@ namespace CYLATO
 
 
                 Vector2 s = Vector2.Zero;
-                s.X = pos_prev.Z - pos.Z;
-                s.Y = -(pos_prev.X - pos.X);
+                s.X = pos.Z - pos_prev.Z;
+                s.Y = -(pos.X - pos_prev.X);
                 s.Normalize();
 
-                pVertices[nVertices * 4].Position.X = startPoint.X + pos.X - s.X * size;
+                pVertices[nVertices * 4].Position.X = startPoint.X + pos_prev.X - s.X * size;
                 pVertices[nVertices * 4].Position.Y = 12.0f;
-                pVertices[nVertices * 4].Position.Z = startPoint.Z + pos.Z - s.Y * size;
+                pVertices[nVertices * 4].Position.Z = startPoint.Z + pos_prev.Z - s.Y * size;
                 pVertices[nVertices * 4].Position.W = 1.0f;
 
-                pVertices[nVertices * 4 + 1].Position.X = startPoint.X + pos.X + s.X * size;
+                pVertices[nVertices * 4 + 1].Position.X = startPoint.X + pos_prev.X + s.X * size;
                 pVertices[nVertices * 4 + 1].Position.Y = 12.0f;
-                pVertices[nVertices * 4 + 1].Position.Z = startPoint.Z + pos.Z + s.Y * size;
+                pVertices[nVertices * 4 + 1].Position.Z = startPoint.Z + pos_prev.Z + s.Y * size;
                 pVertices[nVertices * 4 + 1].Position.W = 1.0f;
 
-                pVertices[nVertices * 4 + 2].Position.X = startPoint.X + pos_prev.X + s.X * size;
+                pVertices[nVertices * 4 + 2].Position.X = startPoint.X + pos.X + s.X * size;
                 pVertices[nVertices * 4 + 2].Position.Y = 12.0f;
-                pVertices[nVertices * 4 + 2].Position.Z = startPoint.Z + pos_prev.Z + s.Y * size;
+                pVertices[nVertices * 4 + 2].Position.Z = startPoint.Z + pos.Z + s.Y * size;
                 pVertices[nVertices * 4 + 2].Position.W = 1.0f;
 
-                pVertices[nVertices * 4 + 3].Position.X = startPoint.X + pos_prev.X - s.X * size;
+                pVertices[nVertices * 4 + 3].Position.X = startPoint.X + pos.X - s.X * size;
                 pVertices[nVertices * 4 + 3].Position.Y = 12.0f;
-                pVertices[nVertices * 4 + 3].Position.Z = startPoint.Z + pos_prev.Z - s.Y * size;
+                pVertices[nVertices * 4 + 3].Position.Z = startPoint.Z + pos.Z - s.Y * size;
                 pVertices[nVertices * 4 + 3].Position.W = 1.0f;
 
                 nVertices++;

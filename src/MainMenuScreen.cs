@@ -135,7 +135,7 @@ namespace CYLATO
             ProfileSignInScreen ProfileSignIn = new ProfileSignInScreen(sessionType);
             // The session screen is pushed only after the profile sign-in screen raises
             // ProfileSignedIn.
-            ProfileSignIn.ProfileSignedIn += (param0, param1) =>
+            ProfileSignIn.ProfileSignedIn += (sender, e) =>
             {
                 GameScreen screen = new CreateOrFindSessionScreen(sessionType);
                 Global.screenManager.AddScreen(screen);

@@ -208,13 +208,13 @@ namespace CYLATO
 			// HalfVector4, so a second Initialize leaves the buffer as it is.
 			if (elem[0].VertexElementUsage == VertexElementUsage.Position && elem[0].VertexElementFormat == VertexElementFormat.Vector4)
 			{
-				int srcformat = VertexBuffer.VertexDeclaration.VertexStride;
+				int srcStride = VertexBuffer.VertexDeclaration.VertexStride;
 				// The position shrinks from 16 bytes to 8, yet the stride drops by only 4, because
 				// the copy below keeps the source's w float; a 32-byte vertex becomes 28 bytes.
-				int dstformat = srcformat - 4;
-				byte[] src = new byte[VertexBuffer.VertexCount * srcformat];
+				int dstStride = srcStride - 4;
+				byte[] src = new byte[VertexBuffer.VertexCount * srcStride];
 				VertexBuffer.GetData(src);
-				byte[] dst = new byte[VertexBuffer.VertexCount * dstformat];
+				byte[] dst = new byte[VertexBuffer.VertexCount * dstStride];
 				int idx1 = 0;
 				int idx2 = 0;
 				for (int i = 0; i < VertexBuffer.VertexCount; i++)
@@ -239,12 +239,12 @@ namespace CYLATO
 					// The copy starts at source offset 12, the old w float, so those 4 bytes land
 					// right after the packed position. Every later element moves back by 4; a
 					// normal at offset 16, for example, ends up at 12.
-					for (int j = 0; j < srcformat - 12; j++)
+					for (int j = 0; j < srcStride - 12; j++)
 					{
                         dst[idx2 + 8 + j] = src[idx1 + 12 + j];
 					}
-					idx1 += srcformat;
-					idx2 += dstformat;
+					idx1 += srcStride;
+					idx2 += dstStride;
 				}
 				// The new declaration must match the rewritten bytes: position becomes
 				// HalfVector4, and every later element shifts back by the same 4 bytes.

@@ -192,7 +192,7 @@ namespace CYLATO
             simulationState.Position = Vector3.Zero;            
             simulationState.Velocity = Vector3.Zero;
 
-            valGrid = 65536 + gamerIndex;
+            valGrid = ((int)EnumTypeObjectGrid.Player << 16) + gamerIndex;
 
             simulationState.Position = WayPointMap.startpoints[gamerIndex];
             displayState = simulationState;
@@ -527,9 +527,9 @@ namespace CYLATO
                             v6n.X = v6.Z;
                             v6n.Z = -v6.X;
                             if (doublecanon == 0)
-                                Global.doubleCanonCollection.Create(pos6 - 2 * v6n, 620 * v6, gamerIndex, 0);
+                                Global.doubleCanonCollection.Create(pos6 - 2 * v6n, Global.playerDoubleCanonVelocity * v6, gamerIndex, 0);
                             else
-                                Global.doubleCanonCollection.Create(pos6 + 2 * v6n, 620 * v6, gamerIndex, 0);
+                                Global.doubleCanonCollection.Create(pos6 + 2 * v6n, Global.playerDoubleCanonVelocity * v6, gamerIndex, 0);
                             doublecanon ^= 1;
                             weaponlight.position.X = pos6.X;
                             weaponlight.position.Y = pos6.Y;
@@ -669,7 +669,7 @@ namespace CYLATO
                 turretInput = Vector2.Zero;
                 buttonsInput = 0;
 
-                int modeEnemy = 0;
+                int nearestPlayer = 0;
                 float minDistPlayer = float.MaxValue;
                 for (int i = 0; i < Global.players.Length; i++)
                 {
@@ -678,19 +678,19 @@ namespace CYLATO
                         if (minDistPlayer > sqDistPlayer[i])
                         {
                             minDistPlayer = sqDistPlayer[i];
-                            modeEnemy = i;
+                            nearestPlayer = i;
                         }
                     }
                 }
 
-                int modeEnemy2 = 0;
+                int nearestEnemy = 0;
                 float minDistEnemy = float.MaxValue;
                 for (int i = 0; i < Global.enemies.Length; i++)
                 {
                     if (minDistEnemy > sqDistEnemy[i])
                     {
                         minDistEnemy = sqDistEnemy[i];
-                        modeEnemy2 = i;
+                        nearestEnemy = i;
                     }
                 }
                 int alea;
@@ -839,7 +839,7 @@ namespace CYLATO
                     Vector3 pt;                    
                     if (minDistPlayer < minDistEnemy)
                     {
-                        pt = Global.players[modeEnemy].displayState.Position;
+                        pt = Global.players[nearestPlayer].displayState.Position;
                         if (!Intersection.grid.isCollide(displayState.Position, pt))
                         {
                             v.X = -(pt.X - displayState.Position.X);
@@ -849,12 +849,12 @@ namespace CYLATO
                         }
                         else
                         {
-                            pt = Global.enemies[modeEnemy2].Position;
+                            pt = Global.enemies[nearestEnemy].Position;
                         }
                     }
                     else
                     {
-                        pt = Global.enemies[modeEnemy2].Position;
+                        pt = Global.enemies[nearestEnemy].Position;
                         if (!Intersection.grid.isCollide(displayState.Position, pt))
                         {
                             v.X = -(pt.X - displayState.Position.X);
@@ -864,7 +864,7 @@ namespace CYLATO
                         }
                         else
                         {
-                            pt = Global.players[modeEnemy].displayState.Position;
+                            pt = Global.players[nearestPlayer].displayState.Position;
                         }
                     }
                     if (!Intersection.grid.isCollide(displayState.Position, pt))
@@ -1015,7 +1015,7 @@ namespace CYLATO
                     if (botMode == 1)
                     {
                         Vector2 v = Vector2.Zero;
-                        Vector3 pt = Global.players[modeEnemy].displayState.Position;
+                        Vector3 pt = Global.players[nearestPlayer].displayState.Position;
                         if (!Intersection.grid.isCollide(displayState.Position, pt))
                         {
                             v.X = -(pt.X - displayState.Position.X);
@@ -1045,7 +1045,7 @@ namespace CYLATO
                     }
                     if(botMode == 2)
                     {
-                        Vector3 pt = Global.players[modeEnemy].displayState.Position;
+                        Vector3 pt = Global.players[nearestPlayer].displayState.Position;
 
                         Vector3 escape = displayState.Position - WayPointMap.escapepoints[fuite];
                         float dist = escape.LengthSquared();
@@ -1094,18 +1094,18 @@ namespace CYLATO
                                         {
                                             Vector3 v3 = Position;
                                             v3.Y = 12;
-                                            Vector3 v4 = Global.players[modeEnemy].Position - Position;
+                                            Vector3 v4 = Global.players[nearestPlayer].Position - Position;
                                             v4.Normalize();
 
-                                            Global.doubleCanonCollection.Create(v3, 620 * v4, gamerIndex, 65536 + modeEnemy);
+                                            Global.doubleCanonCollection.Create(v3, Global.playerDoubleCanonVelocity * v4, gamerIndex, Global.playerIndexTarget + nearestPlayer);
                                         }
                                         else
                                         {
                                             Vector3 v3 = Position;
                                             v3.Y = 12;
-                                            Vector3 v4 = Global.enemies[modeEnemy2].Position - Position;
+                                            Vector3 v4 = Global.enemies[nearestEnemy].Position - Position;
                                             v4.Normalize();
-                                            Global.doubleCanonCollection.Create(v3, 620 * v4, gamerIndex, 131072 + modeEnemy2);
+                                            Global.doubleCanonCollection.Create(v3, Global.playerDoubleCanonVelocity * v4, gamerIndex, Global.enemyIndexTarget + nearestEnemy);
                                         }
                                         if (bonusmunition == 0)
                                         {
@@ -1138,7 +1138,7 @@ namespace CYLATO
 
                         if (minDistPlayer < minDistEnemy)
                         {
-                            pt = Global.players[modeEnemy].displayState.Position;
+                            pt = Global.players[nearestPlayer].displayState.Position;
                             if (!Intersection.grid.isCollide(displayState.Position, pt))
                             {
                                 a.X = -(pt.X - displayState.Position.X);
@@ -1148,12 +1148,12 @@ namespace CYLATO
                             }
                             else
                             {
-                                pt = Global.enemies[modeEnemy2].Position;
+                                pt = Global.enemies[nearestEnemy].Position;
                             }
                         }
                         else
                         {
-                            pt = Global.enemies[modeEnemy2].Position;
+                            pt = Global.enemies[nearestEnemy].Position;
                             if (!Intersection.grid.isCollide(displayState.Position, pt))
                             {
                                 a.X = -(pt.X - displayState.Position.X);
@@ -1163,7 +1163,7 @@ namespace CYLATO
                             }
                             else
                             {
-                                pt = Global.players[modeEnemy].displayState.Position;
+                                pt = Global.players[nearestPlayer].displayState.Position;
                             }
                         }
                         if (!Intersection.grid.isCollide(displayState.Position, pt))
@@ -1286,9 +1286,9 @@ namespace CYLATO
 
             /// Start interpolation based on how delayed the packet was
             /// i.e., the time to transit the network / server sync diff + update interval
-            currentSmoothing = (float)1.0;
+            currentSmoothing = 1.0f;
 
-            float time = packet.ReadSingle();
+            float timeSent = packet.ReadSingle();
             int s = packet.ReadInt32();
             stars = (s >> 16);
             energy = s & 65535;
@@ -1302,7 +1302,7 @@ namespace CYLATO
             /// Lag multiplier accounts for natural order
             /// and latency jitter in the local clock diff
             float now = (float)gameTime.TotalGameTime.TotalSeconds;
-            float networkDiff = now-time; // may cause us to fast forward
+            float networkDiff = now-timeSent; // may cause us to fast forward
             clockDelta.AddValue(networkDiff);
             float lag = networkDiff - (clockDelta.AverageValue);
 
@@ -1441,9 +1441,9 @@ namespace CYLATO
             turnRate *= Math.Abs(diff);
                        
             if (diff < 0)
-                return rotation + (float)Math.Min(turnRate, -diff);
+                return rotation + Math.Min(turnRate, -diff);
             else
-                return rotation - (float)Math.Min(turnRate, diff);
+                return rotation - Math.Min(turnRate, diff);
 
         }       
         // turn the character to face the given direction

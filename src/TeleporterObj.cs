@@ -2,7 +2,7 @@
  * Builds a looping swirl of spark particles entirely on the CPU. Initialize simulates 128
  * particles rising and spiralling inward over 60 frames, gives each particle a random phase, and
  * bakes every frame into its own vertex buffer of four-vertex quads, all sharing one index buffer.
- * Update steps firstActiveParticle through those frames at 60 per second, and Draw renders the
+ * Update steps currentFrame through those frames at 60 per second, and Draw renders the
  * selected buffer with the loaded particle effect. Callers must call Initialize first and set
  * effectWorldParameter and effectViewProjParameter before each Draw.
  */
@@ -50,7 +50,7 @@ namespace CYLATO
         /// <summary>
         /// Index of the baked frame being drawn, always in 0..59.
         /// </summary>
-        public int firstActiveParticle;
+        public int currentFrame;
         private Random random = new Random();
         private float time = 0.0f;
 
@@ -62,7 +62,7 @@ namespace CYLATO
 
         public void Initialize()
         {
-            firstActiveParticle = 0;
+            currentFrame = 0;
             // Frame-major layout: entry j * MaxParticles + i is particle i at frame j, with frame
             // 0 in the first 128 entries.
             teleporterParticle[] _parts = new teleporterParticle[MaxParticles * nFrames];
@@ -197,11 +197,11 @@ namespace CYLATO
             {
                 time -= incTime;
 
-                firstActiveParticle++;
+                currentFrame++;
                 
-                if (firstActiveParticle == nFrames)
+                if (currentFrame == nFrames)
                 {
-                    firstActiveParticle = 0;
+                    currentFrame = 0;
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace CYLATO
             // hiding each other; the depth state is reset afterwards.
             device.BlendState = BlendState.NonPremultiplied;
             device.DepthStencilState = DepthStencilState.DepthRead;
-            device.SetVertexBuffer(vertexBuffer[firstActiveParticle]);
+            device.SetVertexBuffer(vertexBuffer[currentFrame]);
             device.Indices = indexBuffer;
 
             for (int i = 0; i < particleEffect.CurrentTechnique.Passes.Count; i++)
