@@ -293,7 +293,6 @@ namespace CYLATO
 			CurrentAnim = anim;
 			// reset the animation datas
 			CurrentTime = TimeSpan.Zero;
-			List<lightningKeyframe> keyframes = CurrentAnim.Keyframes;
 			// start position in the timeline
 			currentKeyFrame = 0;
 			// store the animation initial transform state

@@ -50,8 +50,7 @@ namespace CYLATO
             if (!valid)
                 return false;
 
-            int timeDelta = gameTime.ElapsedGameTime.Milliseconds;
-            time += timeDelta;
+            time += gameTime.ElapsedGameTime.Milliseconds;
 
             // Past 750 ms the instance deactivates, and Update returns false from then on.
             if (time > 750)
@@ -66,12 +65,12 @@ namespace CYLATO
             float n = 1 - f;
 
             Vector3 projPos = Global.graphicsDevice.Viewport.Project(
-                new Vector3(pos.X, pos.Y, pos.Z), Global.cam.projection, Global.cam.view, Matrix.Identity);
+                pos, Global.cam.projection, Global.cam.view, Matrix.Identity);
             screenpos.X = projPos.X;
             screenpos.Y = projPos.Y;
 
             alpha = (byte)(n * 16);
-            scale = (float)f * 4f;
+            scale = f * 4f;
             // Fixed step per call, so the spin follows the number of frames rather than elapsed
             // time.
             rotation += 0.012271847f;

@@ -76,9 +76,7 @@ namespace CYLATO
 
         public override void Draw(GameTime gameTime)
         {
-            GraphicsDevice gd = Global.graphicsDevice;
             SpriteBatch sb = Global.spriteBatch;
-            SpriteFont spriteFont = Global.spriteFont;
             Vector2 pos = Vector2.Zero;
             Vector2 StringSize = Vector2.Zero;
             for (int i = 0; i < Global.players.Length; i++)

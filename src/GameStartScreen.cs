@@ -69,14 +69,12 @@ namespace CYLATO
 
         public override void Draw(GameTime gameTime)
         {
-            GraphicsDevice graphics = Global.graphicsDevice;
             SpriteBatch sb = Global.spriteBatch;
-            SpriteFont spriteFont = Global.spriteFont;
             Vector2 pos = Vector2.Zero;
 
             sb.Begin();
 
-            string prompt = string.Format("press       when ready");
+            string prompt = "press       when ready";
             Vector2 promptOrigin = FontOutline.MeasureString(prompt) / 2;
 
             pos.X = Global.SafeArea.Center.X;

@@ -54,7 +54,7 @@ namespace CYLATO
 
 		bool IsActive
 		{
-			get { return !(networkSession == null) ? !IsExiting : base.IsActive; }
+			get { return networkSession != null ? !IsExiting : base.IsActive; }
 		}
 
 		// Pause
@@ -972,8 +972,7 @@ namespace CYLATO
 			}
             else
             {
-                float sec = seconds / 60;
-                minutes = (int)sec;
+                minutes = (int)(seconds / 60);
                 seconds = seconds - (minutes * 60);
 
                 colorTimer = colorTimerGreen;
@@ -1206,8 +1205,8 @@ namespace CYLATO
 								if (Global.enemies[numEnemy].damages > 0)
 								{ 
 									packetWriter.Write((Int32)Global.PacketTypes.enemyDamages);
-									packetWriter.Write((Int32)numEnemy);
-									packetWriter.Write((Int32)Global.enemies[numEnemy].damages);
+									packetWriter.Write(numEnemy);
+									packetWriter.Write(Global.enemies[numEnemy].damages);
 													
 									Global.enemies[numEnemy].damages = 0;
 
@@ -1425,7 +1424,7 @@ namespace CYLATO
 								if (Global.enemies[numEnemies].status == 2) // kill
 								{
 									packetWriter.Write((Int32)Global.PacketTypes.enemyDeath);
-									packetWriter.Write((Int32)numEnemies);
+									packetWriter.Write(numEnemies);
 									networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Reliable);
 
 									Global.enemies[numEnemies].Explode();
@@ -1439,7 +1438,7 @@ namespace CYLATO
 								{
 									// write Packet
 									packetWriter.Write((Int32)Global.PacketTypes.enemySpawn);
-									packetWriter.Write((Int32)numEnemies);
+									packetWriter.Write(numEnemies);
 									networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Reliable);
 
 
@@ -1455,7 +1454,7 @@ namespace CYLATO
 								if (doSend)
 								{
 									packetWriter.Write((Int32)Global.PacketTypes.enemyData);
-									packetWriter.Write((Int32)numEnemies);
+									packetWriter.Write(numEnemies);
 
 									Global.enemies[numEnemies].WriteNetworkPacket(packetWriter, gameTime);
 									networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.InOrder);
@@ -2295,9 +2294,7 @@ namespace CYLATO
 			if (gamestate == 2)
 			{
 				// on lit les thumbdirs que si la partie a debuté.
-				GamePadThumbSticks gamepadthumb = currentState.ThumbSticks;
-
-				thumbvect0 = gamepadthumb.Left;
+				thumbvect0 = currentState.ThumbSticks.Left;
 				thumbvect1 = currentState.ThumbSticks.Right;
 
 				if (thumbvect0.Length() > 1) thumbvect0.Normalize();
@@ -2483,12 +2480,12 @@ namespace CYLATO
 
 			// filter to glow to blurRT2
 			device.SetRenderTarget(blurRT1);
-			SetBlurEffectParameters(1.0f / ((Texture2D)blurRT1).Width, 0);
+			SetBlurEffectParameters(1.0f / blurRT1.Width, 0);
 			spriteBatch.Begin(0, BlendState.Opaque, null, null, null, gaussianBlurEffect);
 			spriteBatch.Draw(glowRT, rectblur, Color.White);
 			spriteBatch.End();
 
-			SetBlurEffectParameters(0, 1.0f / ((Texture2D)blurRT1).Height);
+			SetBlurEffectParameters(0, 1.0f / blurRT1.Height);
 			device.SetRenderTarget(blurRT2);
 			spriteBatch.Begin(0, BlendState.Opaque, null, null, null, gaussianBlurEffect);
 			spriteBatch.Draw(blurRT1, rectblur, Color.White);

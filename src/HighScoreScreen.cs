@@ -134,7 +134,6 @@ namespace CYLATO
             SpriteFont spriteFont = Global.spriteFont;
 
             Viewport viewport = Global.graphicsDevice.Viewport;
-            Rectangle fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 

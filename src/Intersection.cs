@@ -287,7 +287,6 @@ namespace CYLATO
 
                     for (int j = 0; j < col.index[gridCell].Length; j++)
                     {
-                        int index = col.index[gridCell][j];
                         
                         // check if intersect
                         if (GetIntersection(col, ref sphere, ref velocityNormal, col.index[gridCell][j], out intersectionNode))
@@ -432,8 +431,7 @@ namespace CYLATO
                 return false;
             }
 
-            float tunit = df1 - df2;
-            t = df1 / (tunit);
+            t = df1 / (df1 - df2);
 
             // intersection point
             s = p + t * (q - p);

@@ -170,16 +170,13 @@ namespace CYLATO
                     Vector2 p2 = ItemsAreas.list[index].p2;
 
                     // Calcular tipo bonus
-                    factor = 1.0f / (float)(2);
+                    factor = 1.0f / 2;
                     val = (float)random.NextDouble();
                     val /= factor;
                     t = (bonusType)(int)val;
 
-                    float x = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
-                    float z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
-
-                    p.X = x;
-                    p.Z = z;
+                    p.X = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
+                    p.Z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
 
                     int xcell = (int)((p.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
                     int zcell = (int)((p.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
@@ -244,11 +241,8 @@ namespace CYLATO
                     // Calcular tipo star
                     t = starType.star01;
 
-                    float x = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
-                    float z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
-
-                    p.X = x;
-                    p.Z = z;
+                    p.X = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
+                    p.Z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
 
                     int xcell = (int)((p.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
                     int zcell = (int)((p.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
@@ -289,16 +283,13 @@ namespace CYLATO
                     Vector2 p2 = ItemsAreas.list[index].p2;
 
                     // Calcular tipo weapon
-                    factor = 1.0f / (float)(6);
+                    factor = 1.0f / 6;
                     val = (float)random.NextDouble();
                     val /= factor;
                     t = (weaponType)(int)val;
 
-                    float x = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
-                    float z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
-
-                    p.X = x;
-                    p.Z = z;
+                    p.X = (float)random.NextDouble() * (p2.X - p1.X) + p1.X;
+                    p.Z = (float)random.NextDouble() * (p2.Y - p1.Y) + p1.Y;
 
                     int xcell = (int)((p.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
                     int zcell = (int)((p.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
@@ -390,8 +381,7 @@ namespace CYLATO
             V.X = Items[index].position.X - p.X;
             V.Z = Items[index].position.Z - p.Z;
 
-            float d = V.X * V.X + V.Z * V.Z;
-            return d;
+            return V.X * V.X + V.Z * V.Z;
         }
         /**************************************************************/
         public Vector3 position(int index)

@@ -152,9 +152,6 @@ namespace CYLATO
 
             string message = Resources.Loading;
 
-            Viewport viewport = Global.graphicsDevice.Viewport;
-            Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-
             Vector2 textSize = spriteFont.MeasureString(message);
             Vector2 textPosition = Vector2.Zero;
 

@@ -418,7 +418,7 @@ namespace CYLATO
 			{
 				gamer.IsReady = false;
 			}
-			else NetworkSessionComponent.LeaveSession((PlayerIndex)gamer.SignedInGamer.PlayerIndex);
+			else NetworkSessionComponent.LeaveSession(gamer.SignedInGamer.PlayerIndex);
 		}
 
 		public override void Draw(GameTime gameTime)

@@ -100,8 +100,7 @@ namespace CYLATO
                 }
             }
 
-            Effect effect = content.Load<Effect>("effects/ParticleEffect").Clone();
-            particleEffect = effect;
+            particleEffect = content.Load<Effect>("effects/ParticleEffect").Clone();
 
             effectViewProjParameter = GetParameter("ViewProj");
             effectProjectionParameter = GetParameter("Projection");

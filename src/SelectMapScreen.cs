@@ -281,7 +281,6 @@ namespace CYLATO
             SpriteBatch batch = Global.spriteBatch;
             SpriteFont titleFont = Global.spriteFont;
             Viewport viewport = Global.graphicsDevice.Viewport;
-            Rectangle safeArea = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             // Squaring eases the slide; at TransitionPosition 0.5 the offset is 0.25, so the title
             // rises 25 pixels.
