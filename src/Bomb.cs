@@ -81,9 +81,9 @@ namespace CYLATO
                         int typ = index >> 16;
                         switch (typ)
                         {
-                            case 3: break;
-                            case 4: break;
-                            case 1:
+                            case Intersection.objTYPE.OBJECT: break;
+                            case Intersection.objTYPE.BUILDING: break;
+                            case Intersection.objTYPE.PLAYER:
                                 if (Global.players[ind].status != 0)
                                 {
                                     Vector3 pos = Global.players[ind].Position;
@@ -102,7 +102,7 @@ namespace CYLATO
                                     }
                                 }
                                 break;
-                            case 2:
+                            case Intersection.objTYPE.ENEMY:
                                 if (Global.enemies[ind].status != 0)
                                 {
                                     Vector3 pos = Global.enemies[ind].Position;
@@ -133,9 +133,9 @@ namespace CYLATO
                             int typ = index >> 16;
                             switch (typ)
                             {
-                                case 3: break;
-                                case 4: break;
-                                case 1:
+                                case Intersection.objTYPE.OBJECT: break;
+                                case Intersection.objTYPE.BUILDING: break;
+                                case Intersection.objTYPE.PLAYER:
                                     if (Global.players[ind].status != 0)
                                     {
                                         Vector3 pos = Global.players[ind].Position;
@@ -152,7 +152,7 @@ namespace CYLATO
                                         }
                                     }
                                     break;
-                                case 2:
+                                case Intersection.objTYPE.ENEMY:
                                     if (Global.enemies[ind].status != 0)
                                     {
                                         Vector3 pos = Global.enemies[ind].Position;

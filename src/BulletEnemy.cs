@@ -79,10 +79,10 @@ namespace CYLATO
                         int typ = index >> 16;
                         switch (typ)
                         {
-                            case 2: break;
-                            case 3: break;
-                            case 4: break;
-                            case 1:
+                            case Intersection.objTYPE.ENEMY: break;
+                            case Intersection.objTYPE.OBJECT: break;
+                            case Intersection.objTYPE.BUILDING: break;
+                            case Intersection.objTYPE.PLAYER:
                                 if (Global.players[ind].status!=0)
                                 {
                                     Vector3 pos = Global.players[ind].Position;
@@ -113,10 +113,10 @@ namespace CYLATO
                             int typ = index >> 16;
                             switch (typ)
                             {
-                                case 2: break;
-                                case 3: break;
-                                case 4: break;
-                                case 1:
+                                case Intersection.objTYPE.ENEMY: break;
+                                case Intersection.objTYPE.OBJECT: break;
+                                case Intersection.objTYPE.BUILDING: break;
+                                case Intersection.objTYPE.PLAYER:
                                     if (Global.players[ind].status !=0)
                                     {
                                         Vector3 pos = Global.players[ind].Position;

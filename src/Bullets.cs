@@ -61,17 +61,17 @@ namespace CYLATO
                 int type = targetindex >> 16;
                 Vector3 pos, w;
 
-                if (type == 1)
+                if (type == (int)EnumTypeObjectGrid.Player)
                 {
                     pos = Global.players[index].Position - position;
                     pos.Normalize();
-                    velocity = pos * 620;
+                    velocity = pos * Global.playerDoubleCanonVelocity;
                 }
                 else
                 {
                     w = Global.enemies[index].Position - position;
                     w.Normalize();
-                    velocity = w * 620;
+                    velocity = w * Global.playerDoubleCanonVelocity;
                 }
             }
 

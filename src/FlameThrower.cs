@@ -254,9 +254,9 @@ namespace CYLATO
 
                             switch (val)
                             {
-                                case 3: continue;
-                                case 4: continue;
-                                case 1:
+                                case (int)objTypes.tomys: continue;
+                                case (int)objTypes.lasers: continue;
+                                case (int)objTypes.players:
                                     {
                                         if (flame[i].playerindex == no) continue;
                                         if (Global.players[no].status == 0) continue;
@@ -271,7 +271,7 @@ namespace CYLATO
 
                                     }
                                     break;
-                                case 2:
+                                case (int)objTypes.enemies:
                                     {
                                         if (Global.enemies[no].status == 0) continue;
                                         if (Intersection.IntersectRaySphere(oldpos, flame[i].Position, Global.enemies[no].Position, 64f, out hitPos))
@@ -301,9 +301,9 @@ namespace CYLATO
 
                                 switch (val)
                                 {
-                                    case 3: continue;
-                                    case 4: continue;
-                                    case 1:
+                                    case (int)objTypes.tomys: continue;
+                                    case (int)objTypes.lasers: continue;
+                                    case (int)objTypes.players:
                                         {
                                             if (flame[i].playerindex == no) continue;
                                             if (Global.players[no].status == 0) continue;
@@ -318,7 +318,7 @@ namespace CYLATO
 
                                         }
                                         break;
-                                    case 2:
+                                    case (int)objTypes.enemies:
                                         {
                                             if (Global.enemies[no].status == 0) continue;
                                             if (Intersection.IntersectRaySphere(oldpos, flame[i].Position, Global.enemies[no].Position, 64f, out hitPos))

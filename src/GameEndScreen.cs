@@ -58,8 +58,8 @@ namespace CYLATO
                         HighScores.Insert(map, Global.players[i].name, Global.players[i].stars);
                 }
                 HighScores.Save();
-                GameplayScreen.gamestate = 4;
-                Global.state = 2;
+                GameplayScreen.gamestate = GameplayState.clear;
+                Global.state = GameState.SINGLE;
                 if (networkSession != null)
                 {
                     if (networkSession.IsHost)

@@ -925,13 +925,13 @@ namespace CYLATO
 
 			for (int indexFlags = 0; indexFlags < bitflags.Length; indexFlags++) bitflags[indexFlags] = 0;
 
-			if (gamestate == 2 && currentmode == 0)
+			if (gamestate == GameplayState.Playing && currentmode == 0)
 			{
             	roundtimeelapsed += elapsed;
 				timesurvival += elapsed;
 			}
 
-			if (Global.gamemode == 1) seconds = roundtime - roundtimeelapsed;
+			if (Global.gamemode == GameMode.STARS) seconds = roundtime - roundtimeelapsed;
 			else seconds = roundtimeelapsed;
 
 			if (seconds < 0) {
@@ -939,7 +939,7 @@ namespace CYLATO
 				minutes = 0;
 				seconds = 0;
 
-				if (gamestate == 2)
+				if (gamestate == GameplayState.Playing)
 				{
 					gamestate = 3; // end game
 					
@@ -1448,7 +1448,7 @@ namespace CYLATO
 							}
 							if (Global.enemies[numEnemies].status == 1)
 							{
-								if(gamestate == 2) 
+								if(gamestate == GameplayState.Playing) 
                                     Global.enemies[numEnemies].UpdateLocal();
 
 								if (doSend)
@@ -1541,7 +1541,7 @@ namespace CYLATO
 					}
 					if (Global.enemies[numEnemies].status == 1 && IsActive)
 					{
-						if (gamestate == 2) 
+						if (gamestate == GameplayState.Playing) 
                             Global.enemies[numEnemies].UpdateLocal();
 
 						Global.enemies[numEnemies].Update(GGgameTime);
@@ -1569,7 +1569,7 @@ namespace CYLATO
 					{
 						Player player = Global.players[numGamer];
 
-						if (gamestate == 2) 
+						if (gamestate == GameplayState.Playing) 
                             player.UpdateLocalBot();
 
 						player.Update(GGgameTime);
@@ -2291,7 +2291,7 @@ namespace CYLATO
 			Vector2 thumbvect1 = Vector2.Zero;
 
 
-			if (gamestate == 2)
+			if (gamestate == GameplayState.Playing)
 			{
 				// on lit les thumbdirs que si la partie a debuté.
 				thumbvect0 = currentState.ThumbSticks.Left;

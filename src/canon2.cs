@@ -150,9 +150,9 @@ namespace CYLATO
                         int typ = index >> 16;
                         switch (typ)
                         {
-                            case 3: break;
-                            case 4: break;
-                            case 1:
+                            case Intersection.objTYPE.OBJECT: break;
+                            case Intersection.objTYPE.BUILDING: break;
+                            case Intersection.objTYPE.PLAYER:
                                 if (Global.players[ind].status!=0)
                                 {
                                     Vector3 pos = Global.players[ind].Position;
@@ -169,7 +169,7 @@ namespace CYLATO
                                     }
                                 }
                                 break;
-                            case 2:
+                            case Intersection.objTYPE.ENEMY:
                                 if (Global.enemies[ind].status!=0)
                                 {
                                     Vector3 pos = Global.enemies[ind].Position;
@@ -200,9 +200,9 @@ namespace CYLATO
                             int typ = index >> 16;
                             switch (typ)
                             {
-                                case 3: break;
-                                case 4: break;
-                                case 1:
+                                case Intersection.objTYPE.OBJECT: break;
+                                case Intersection.objTYPE.BUILDING: break;
+                                case Intersection.objTYPE.PLAYER:
                                     if (Global.players[ind].status!=0)
                                     {
                                         Vector3 pos = Global.players[ind].Position;
@@ -219,7 +219,7 @@ namespace CYLATO
                                         }
                                     }
                                     break;
-                                case 2:
+                                case Intersection.objTYPE.ENEMY:
                                     if (Global.enemies[ind].status!=0)
                                     {
                                         Vector3 pos = Global.enemies[ind].Position;
