@@ -313,9 +313,8 @@ namespace CYLATO
 			// to the current animation time
 			if (relativeToCurrentTime)
 			{
-				// A relative time is an offset from the last time seen, wrapped into the clip:
-				// with Duration 2 s, CurrentTime 1.5 s and offset 0.8 s, the sum 2.3 s becomes 0.3
-				// s. A negative offset is not wrapped, so one that lands below zero fails the
+				// A relative time is an offset from the last time seen, wrapped into the clip.
+				// A negative offset is not wrapped, so one that lands below zero fails the
 				// range check below.
 				time += CurrentTime;
 				// wrao around the time loop if the end is passed
@@ -344,8 +343,7 @@ namespace CYLATO
 			if (currentKeyFrame + 1 < keyframes.Count && keyframes[currentKeyFrame].time < CurrentTime)
 			{
 				// Once the current keyframe's time has passed, the player moves to the next
-				// keyframe, if there is one, and takes its positions at once. With keyframes at 0, 0.1 and 0.2 s, a
-				// first Update at 0.05 s passes keyframe 0 and shows keyframe 1's positions. Only
+				// keyframe, if there is one, and takes its positions at once. Only
 				// one step is taken per call, so a jump over several keyframes is caught up over
 				// later calls.
 				currentKeyFrame++;

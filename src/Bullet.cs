@@ -86,8 +86,7 @@ namespace CYLATO
             position += velocity * timeDelta;
 
             // Cell coordinates are the offset from zonemin scaled by factor and truncated, then
-            // flattened row by row with sX cells per row; with zonemin 0, factor 0.5 and sX 100, a
-            // position of (30, y, 50) gives uX 15, uZ 25 and index 2515.
+            // flattened row by row with sX cells per row.
             int uX = (int)((position.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
             int uZ = (int)((position.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
             int index = uX + uZ * Intersection.collisionMAP.sX;
@@ -138,9 +137,8 @@ namespace CYLATO
                                     float dx = position.X - pos.X;
                                     float dz = position.Z - pos.Z;
                                     float dist2 = dx * dx + dz * dz;
-                                    // Hits use an 8-unit radius on the XZ plane, compared squared:
-                                    // an offset of (6, 5) gives 61 and hits, while (6, 6) gives 72
-                                    // and misses. Targets with status 0 are skipped.
+                                    // Hits use an 8-unit radius on the XZ plane, compared squared.
+                                    // Targets with status 0 are skipped.
                                     if (dist2 < 64)
                                     {
                                         valid = false;

@@ -59,8 +59,8 @@ namespace CYLATO
                 return false;
             }
 
-            // f runs from 0 to 1 over the lifetime: at 375 ms f is 0.5, giving alpha 8 and scale
-            // 2, so alpha fades from 16 to 0 while scale grows to 4.
+            // f runs from 0 to 1 over the lifetime, so alpha fades from 16 to 0 while scale grows
+            // to 4.
             float f = (float)time / 750f;
             float n = 1 - f;
 

@@ -59,8 +59,7 @@ namespace CYLATO
             public Vector2 perp;
             public float alpha;
             /// <summary>
-            /// perp is (dz, -dx) normalized with Y ignored: from (0,0,0) to (10,5,0) it is (0,-1),
-            /// so displacement and widening move along Z. It only has a direction when the
+            /// perp is (dz, -dx) normalized with Y ignored. It only has a direction when the
             /// endpoints differ in X or Z.
             /// </summary>
             public Segment(Vector3 start, Vector3 end, float a)
@@ -170,8 +169,7 @@ namespace CYLATO
             ushort[] indices = new ushort[maxPolys * 6];
 
             // Each quad becomes triangles (4i, 4i+1, 4i+2) and (4i, 4i+2, 4i+3), sharing the
-            // diagonal from corner 0 to corner 2; quad 1, for example, uses indices 4,5,6 and
-            // 4,6,7.
+            // diagonal from corner 0 to corner 2.
             for (int i = 0; i < maxPolys; i++)
             {
                 indices[(i * 6)] = (ushort)(i * 4);
@@ -236,8 +234,7 @@ namespace CYLATO
 
                     // Displace the midpoint along the perpendicular.
                     float displ = 2 * ((float)rand.NextDouble() - 0.5f) * offset;
-                    // displ is uniform in [-offset, offset): with offset 20 and a random draw of
-                    // 0.75 it is 2*0.25*20 = 10 units along perp.
+                    // displ is uniform in [-offset, offset).
                     mid.X += seg.perp.X *displ;
                     mid.Z += seg.perp.Y * displ;
 
@@ -279,8 +276,7 @@ namespace CYLATO
             foreach (Segment seg in segmentList)
             {
                 // Cell coordinates are p2's offset from zonemin scaled by factor and truncated,
-                // then flattened row by row with width sX. With zonemin X and Z at 0, factor 0.1
-                // and sX 100, p2 at X 35, Z 72 gives x 3, z 7 and indexCase 703.
+                // then flattened row by row with width sX.
                 int x = (int)((seg.p2.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
                 int z = (int)((seg.p2.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
                 int indexCase = x + z * Intersection.collisionMAP.sX;
@@ -302,7 +298,7 @@ namespace CYLATO
                         {
                             int idx = Intersection.grid.listObjects[indexCase][i];
                             // Grid entries pack a type in the upper 16 bits and an array index in
-                            // the lower 16: 0x00020005 splits into type 2 and index 5.
+                            // the lower 16.
                             int j = idx & 0xFFFF;
                             idx = idx >> 16;
 
@@ -398,9 +394,7 @@ namespace CYLATO
                     }
                 }
                 // Corners 0 and 1 are p1 shifted by -0.5 and +0.5 along perp, corners 2 and 3 are
-                // p2 shifted by +0.5 and -0.5, giving a flat ribbon one unit wide. For p1 (0,0,0),
-                // p2 (10,0,0) and perp (0,-1) the corners have Z 0.5 and -0.5 at X 0, then -0.5
-                // and 0.5 at X 10.
+                // p2 shifted by +0.5 and -0.5, giving a flat ribbon one unit wide.
                 pVertices[nVertices * 4].Position.X = seg.p1.X - seg.perp.X * 0.5f;
                 pVertices[nVertices * 4].Position.Y = seg.p1.Y;
                 pVertices[nVertices * 4].Position.Z = seg.p1.Z - seg.perp.Y * 0.5f;
@@ -764,8 +758,7 @@ namespace CYLATO
             for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
             {
                 effect.CurrentTechnique.Passes[pass].Apply();
-                // With 16 quads this draws 64 vertices as 32 triangles from index 0, matching the
-                // pattern built in Initialize.
+                // Two triangles per quad from index 0, matching the pattern built in Initialize.
                 device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, nVertices * 4, 0, nVertices * 2);
             }
 

@@ -163,8 +163,7 @@ namespace CYLATO
 
             loadAnimationTimer += gameTime.ElapsedGameTime;
 
-            // Cycles through 0 to 9 dots, one more every 0.2 s. For example, 1.3 s gives (int)6.5
-            // % 10 = 6 dots, and 2.0 s wraps to 0.
+            // Cycles through 0 to 9 dots, one more every 0.2 s.
             int count = (int)(loadAnimationTimer.TotalSeconds * 5) % 10;
 
             message += new string('.', count);
@@ -204,9 +203,7 @@ namespace CYLATO
 
             lastTime = currentTime;
 
-            // Converts Stopwatch units to TimeSpan ticks. For example, with Frequency 3,000,000
-            // and a delta of 100,000, the result is 100,000 × 10,000,000 / 3,000,000 = 333,333
-            // ticks, about 33 ms.
+            // Converts Stopwatch units to TimeSpan ticks.
             TimeSpan currentElapsed = TimeSpan.FromTicks(currentDelta * TimeSpan.TicksPerSecond / System.Diagnostics.Stopwatch.Frequency);
 
             loadElapsed += currentElapsed;

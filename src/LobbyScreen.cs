@@ -154,7 +154,7 @@ namespace CYLATO
 			});
 			pos = Vector2.Zero;
 			// Centers a 510-pixel-wide preview in the safe area, with its top 310 pixels above the
-			// safe area's bottom; for example, X 64 and Width 1152 give X = 64 + 321 = 385.
+			// safe area's bottom.
 			pos.X = Global.SafeArea.X + (Global.SafeArea.Width - 510) / 2;
 			pos.Y = Global.SafeArea.Y + Global.SafeArea.Height - 340 + 30;
 		}
@@ -428,8 +428,8 @@ namespace CYLATO
 
 			Vector2 anchor = new Vector2(100, 300);
 
-			// Squaring TransitionPosition eases the motion; halfway (0.5) gives a quarter of the
-			// full offset, which is also applied to the title below.
+			// Squaring TransitionPosition eases the motion; the same offset is also applied to the
+			// title below.
 			float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 
 			// We slide in and out in the opposite directions.

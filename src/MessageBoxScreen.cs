@@ -122,8 +122,7 @@ namespace CYLATO
 			// Center the message text in the viewport.
 			Viewport viewport = Global.graphicsDevice.Viewport;
 			Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-			// textSize holds half the measured size, which matches the 0.5 draw scale; for a
-			// 1280-wide viewport and a half-size width of 200, the text starts at X 540.
+			// textSize holds half the measured size, which matches the 0.5 draw scale.
 			Vector2 textSize = font.MeasureString(message) / 2;
 			Vector2 textPosition = (viewportSize - textSize) / 2;
 

@@ -210,7 +210,7 @@ namespace CYLATO
 			{
 				int srcStride = VertexBuffer.VertexDeclaration.VertexStride;
 				// The position shrinks from 16 bytes to 8, yet the stride drops by only 4, because
-				// the copy below keeps the source's w float; a 32-byte vertex becomes 28 bytes.
+				// the copy below keeps the source's w float.
 				int dstStride = srcStride - 4;
 				byte[] src = new byte[VertexBuffer.VertexCount * srcStride];
 				VertexBuffer.GetData(src);
@@ -237,8 +237,7 @@ namespace CYLATO
 					dst[idx2 + 7] = xyzw[7];
 
 					// The copy starts at source offset 12, the old w float, so those 4 bytes land
-					// right after the packed position. Every later element moves back by 4; a
-					// normal at offset 16, for example, ends up at 12.
+					// right after the packed position. Every later element moves back by 4.
 					for (int j = 0; j < srcStride - 12; j++)
 					{
                         dst[idx2 + 8 + j] = src[idx1 + 12 + j];

@@ -31,8 +31,7 @@ namespace CYLATO
             {
                 sampleCount = currentPosition;
             }
-            // Each wrap rebuilds the sum from the buffer, dropping float rounding drift: with
-            // three slots, adding 2, 4, 6 wraps, gives sum 12 and average 4.
+            // Each wrap rebuilds the sum from the buffer, dropping float rounding drift.
             if (currentPosition >= sampleValues.Length)
             {
                 currentPosition = 0;

@@ -139,8 +139,7 @@ namespace CYLATO
 
             pos = new Vector2();
             // Centres a 510-pixel-wide preview horizontally and puts its top 310 pixels above the
-            // safe area's bottom; for example, a safe area at Y 36 with height 648 gives pos.Y =
-            // 36 + 648 - 310 = 374.
+            // safe area's bottom.
             pos.X = Global.SafeArea.X + (Global.SafeArea.Width - 510) / 2;
             pos.Y = Global.SafeArea.Y + Global.SafeArea.Height - 340 + 30;
         }
@@ -282,8 +281,7 @@ namespace CYLATO
             SpriteFont titleFont = Global.spriteFont;
             Viewport viewport = Global.graphicsDevice.Viewport;
 
-            // Squaring eases the slide; at TransitionPosition 0.5 the offset is 0.25, so the title
-            // rises 25 pixels.
+            // Squaring eases the slide.
             float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 
             batch.Begin();
@@ -311,8 +309,6 @@ namespace CYLATO
 
             // draw both map        
             mapColor = Color.Lerp(Color.Transparent, Color.White, fade);
-            // At fade 0.5 both colours are half-transparent white, so the two previews blend
-            // equally.
             imapColor = Color.Lerp(Color.Transparent, Color.White, 1.0f - fade);
 
             if (oldindex != -1)

@@ -90,8 +90,7 @@ namespace CYLATO
                     int q = j * MaxParticles + i;
 
                     // With elaps = j/60 the radius shrinks by 12 per second and the spin speeds
-                    // up. For j = 30 (elaps 0.5), radius is r0 - 6, gravity is 16 + 32 = 48,
-                    // height is 48 * 0.5 = 24 and alpha is 0.5.
+                    // up.
                     _parts[q].rayon = _parts[i].rayon - 12.0f * elaps;
                     _parts[q].angularVelocity = _parts[i].angularVelocity + (3.0f * MathHelper.Pi) * elaps;
                     _parts[q].angle = _parts[i].angle + _parts[q].angularVelocity * elaps;
@@ -132,7 +131,7 @@ namespace CYLATO
                 for (int i = 0; i < MaxParticles; i++)
                 {
                     int j = rnd[i] + t;
-                    // Wraps past the last frame; for example, rnd 50 at t 15 gives 65 - 60 = 5.
+                    // Wraps past the last frame.
                     if (j >= nFrames) j -= nFrames;
 
                     // Alpha is carried in the W component of the vertex position.

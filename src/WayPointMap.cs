@@ -22,8 +22,8 @@ namespace CYLATO
             //get the index in the grid of the closestpath
             int p1 = (int)((pos.X - Intersection.collisionMAP.zonemin.X) * Intersection.collisionMAP.factor);
             int p2 = (int)((pos.Z - Intersection.collisionMAP.zonemin.Z) * Intersection.collisionMAP.factor);
-            // Cells are stored row by row, sX wide, so p1 = 5, p2 = 3 and sX = 100 give cell 305;
-            // pos must lie inside the zone for the lookup to succeed.
+            // Cells are stored row by row, sX wide; pos must lie inside the zone for the lookup
+            // to succeed.
             int final = p1 + (p2 * Intersection.collisionMAP.sX);
 
             // convert it into a wayPoint
