@@ -97,7 +97,7 @@ namespace CYLATO
         public static Matrix lightViewProjection;
         public static BoundingFrustum LightFrustum;
 
-        /// <summary>Speed of the player's double canon shells, as Player uses it.</summary>
+        /// <summary>Speed of the players' double canon shells.</summary>
         public static float playerDoubleCanonVelocity = 620;
         /// <summary>Homing targets are (type &lt;&lt; 16) + index: type 1 player, 2 enemy.</summary>
         public static int playerIndexTarget = 1 << 16;
